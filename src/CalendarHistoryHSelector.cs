@@ -36,7 +36,7 @@ public class CalendarHistoryHSelector : HSelector {
 	protected override List<ResourceHash> GetResourceHashes() {
     // Clears the current selection so the list opens with no reading pending.
     StepDirector.Instance.result_spread = null;
-    StepDirector.Instance.event_type = StepDirector.EventType.NONE;
+    StepDirector.Instance.event_type = 0;
     StepDirector.Instance.category = null;
     StepDirector.Instance.subcategory = null;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using XMLLib;
 
 public partial class Card : MonoBehaviour {
 	public Transform vfront;
@@ -100,6 +99,19 @@ public partial class Card : MonoBehaviour {
 		((BoxCollider)collider).size=col_size;
 		
 		name="Card_"+state.kind+"_"+state.suit+"_"+state.no;
+	}
+	
+	/// 強制的に裏向きにする時は表面のuvを裏面のuvにする
+	void BlankMesh(bool blank)
+	{
+		if(non_blank_uvs==null) return;
+		Vector2[] muvs=(Vector2[])non_blank_uvs.Clone();
+		if(blank){
+			for(int i=0;i<muvs.Length/2;i++){
+				muvs[i]=non_blank_uvs[i+muvs.Length/2];
+			}
+		}
+		MeshHelper.Attach(this).mesh.uv=muvs;
 	}
 	
 	void Start () {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ResultSpreadP = Result.ResultSpreadP;
 using System.Collections;
 using System.Collections.Generic;
 using System;
@@ -313,14 +312,14 @@ public class CardSelector : Selector {
 
 
 	/// <summary>
-	/// Only the first call acts. Cards are cleared only while the step is still before Next, so
-	/// they remain when the flow moves on.
+	/// Only the first call acts. Cards are cleared only while the step is still before
+	/// ShuffleFinger, so they remain when the flow moves on.
 	/// </summary>
 	public override void EndAnim() {
 		if(ended)
 			return;
 		ended = true;
-		if(StepDirector.Instance.step < StepDirector.Step.Next) {
+		if(StepDirector.Instance.step < StepDirector.Step.ShuffleFinger) {
 			foreach(GameObject shape in GameObject.FindGameObjectsWithTag("Shadow")) {
 				CardShadow shadow = shape.GetComponent<CardShadow>();
 				if(shadow) {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Result;
 
 public class CreateMessage : Selector {
     public Transform vmessageinput;

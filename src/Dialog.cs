@@ -68,7 +68,7 @@ public class Dialog : MonoBehaviour {
 	public void OnSubmit(string title, OnButton func) {
 		submit_title = title; on_submit = func;
 	}
-	public void OnCancel(string title, OnButton func) {
+	public void OnCancel(string title, OnButton func = null) {
 		cancel_title = title; on_cancel = func;
 	}
 

@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 public partial class GLog : MonoBehaviour
 {
-  const string SERVER_URL = "https://log1.tarot-server.example/tarotglog/";
+  static readonly string SERVER_URL = System.Environment.GetEnvironmentVariable("GLOG_SERVER_URL") ?? "https://log1.tarot-server.example/tarotglog/";
 
   /// <summary>
   /// Folder under SavePath holding one queued log file per number. Reset and the send loop list and

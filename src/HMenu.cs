@@ -43,6 +43,10 @@ public class HMenu : MonoBehaviour {
 
 	protected virtual IEnumerator start_anim() {
 		yield return 0;
+		// Make leaves the words transparent; they fade in as EndAnim fades them out.
+		foreach(var word in GetComponentsInChildren<Word>()) {
+			word.Fade(1.0f, 0.5f);
+		}
 	}
 
 	public virtual void Make () {

@@ -47,6 +47,10 @@ public class ResourceStrings : List<ResourceHash> {
         get {
             return PlayerPrefs.GetString("resourcestrings_language", defaultLangage);
         }
+        set {
+            PlayerPrefs.SetString("resourcestrings_language", value);
+            _language_id = null;
+        }
     }
 
     /// サーバから持ってきたlanguagesで上書き

@@ -67,7 +67,7 @@ public class Sounds : MonoBehaviour {
     /// サウンド
     /// リソース名で再生する
     /// 戻り値はAudioSourceクラス
-    public static AudioSource Play (string resource, Transform prt) {
+    public static AudioSource Play (string resource, Transform prt = null) {
 		if( Instance.frame_resources.ContainsKey(resource) ) {
             return Instance.frame_resources[resource];
 		}
