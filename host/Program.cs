@@ -11,18 +11,23 @@ using UnityEngine.UI;
 public static class Host
 {
 	public static int Main(string[] args) {
-		Console.Out.Flush();
-		var stdout = new System.IO.StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true };
-		Console.SetOut(stdout);
-		Prefabs.RegisterResources();
-		Stage.Register();
-		Player.LoadLevelNow("stage");
-		Player.Frame();
+		Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+		Start();
 		string line;
 		while((line = Console.ReadLine()) != null) {
 			Run(line.Trim());
 		}
 		return 0;
+	}
+
+	/// <summary>
+	/// Loads the scene "stage" and runs its first frame.
+	/// </summary>
+	public static void Start() {
+		Prefabs.RegisterResources();
+		Stage.Register();
+		Player.LoadLevelNow("stage");
+		Player.Frame();
 	}
 
 	static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }

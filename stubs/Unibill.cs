@@ -1,6 +1,6 @@
 // Stand-in for Unibill, the outside in-app billing library (Unibiller, PurchasableItem and the
 // Unibill namespace), written from the calls in src/. There is no store behind it: the products
-// come from the tab-separated file unibill_catalogue.txt (beside this assembly, or the path in the
+// come from the tab-separated file unibill_catalogue.txt (beside the program, or the path in the
 // environment variable UNIBILL_CATALOGUE), and every purchase and restore answers unpaid. Only a
 // test may switch it to answer paid, with Unibiller.SetPaidForTest.
 using System;
@@ -86,7 +86,7 @@ public static class Unibiller {
 	public static void Initialise() {
 		string path = Environment.GetEnvironmentVariable("UNIBILL_CATALOGUE");
 		if (string.IsNullOrEmpty(path)) {
-			path = Path.Combine(Path.GetDirectoryName(typeof(Unibiller).Assembly.Location), "unibill_catalogue.txt");
+			path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "unibill_catalogue.txt");
 		}
 		string[] lines = File.ReadAllLines(path);
 		List<string> columns = new List<string>(lines[0].Split('\t'));
