@@ -58,6 +58,7 @@ public static partial class Prefabs
 				Make.Text("Note", go.transform, new Vector3(0, 0.4f, -0.01f), 0.16f);
 				Make.Text("SubmitButton", go.transform, new Vector3(0.8f, -0.7f, -0.01f), 0.2f, "", 1.2f);
 				Make.Text("CancelButton", go.transform, new Vector3(-0.8f, -0.7f, -0.01f), 0.2f, "", 1.2f);
+				go.Add<PanelAssistant>();
 				go.Add<Dialog>();
 				return go;
 			}));
