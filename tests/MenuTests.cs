@@ -22,9 +22,14 @@ public class MenuTests
 	/// What the app holds that the screen does not show, read inside the host's AppDomain:
 	/// crystals, stamina, plan, banner, title music volume and the logs queued for the server.
 	/// </summary>
+	static AppDomain Domain(HostSession app)
+	{
+		return (AppDomain)typeof(HostSession).GetField("domain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
+	}
+
 	static string State(HostSession app)
 	{
-		var domain = (AppDomain)typeof(HostSession).GetField("domain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
+		AppDomain domain = Domain(app);
 		domain.DoCallBack(ReadState);
 		return (string)domain.GetData("state");
 	}
@@ -85,6 +90,24 @@ public class MenuTests
 			Assert.Matches("log .*plus_crystal\\]=6.*reason\\]=shop", state);
 			app.Tap("OK");
 			Assert.DoesNotContain("crystals added", app.Run("screen"));
+		}
+	}
+
+	static void NeedFive() { StoreHSelector.need_amount = 5; }
+
+	[Fact]
+	public void StoreHintsThePacksThatCoverTheNeedWithTheirDiscount()
+	{
+		using (var app = Menu()) {
+			// Nothing in the app sets the need yet: the test sets it as a reading would.
+			Domain(app).DoCallBack(NeedFive);
+			app.Tap("Add crystals");
+			string store = app.Run("screen");
+			// 6 is the smallest pack that covers 5; 13 for 9.99 and 40 for 29.99 give more per price.
+			Assert.Contains("text \"Enough for this reading\"", store);
+			Assert.Contains("text \"8% more value\"", store);
+			Assert.Contains("text \"11% more value\"", store);
+			Assert.Equal(3, store.Split(new[] { "text \"Enough", "% more value" }, StringSplitOptions.None).Length - 1);
 		}
 	}
 
