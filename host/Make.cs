@@ -52,7 +52,7 @@ public static class Make
 
 	/// <summary>
 	/// A text (the app's Word) with a line height in world units. With a collider it can be
-	/// tapped: the box is w by the line height.
+	/// tapped: the box is w by the line height, a line below the origin where the glyphs sit.
 	/// </summary>
 	public static Word Text(string name, Transform parent, Vector3 pos, float height, string text = "", float w = 0) {
 		var go = Obj(name, parent, pos);
@@ -62,7 +62,9 @@ public static class Make
 		word.alignment = TextAlignment.Center;
 		word.text = text;
 		if(w > 0) {
-			go.Add<BoxCollider>().size = new Vector3(w, height * 1.5f, 0.01f);
+			var box = go.Add<BoxCollider>();
+			box.size = new Vector3(w, height * 1.5f, 0.01f);
+			box.center = Vector3.down * height;
 		}
 		return word;
 	}

@@ -566,8 +566,7 @@ namespace UnityEngine
 			float w = ch > 0x2E80 ? size : ch == ' ' ? size * 0.3f : size * 0.55f;
 			info = new CharacterInfo {
 				index = ch, size = size, style = style, width = w,
-				// Glyphs hang from their top, a line above the space's baseline, as Unity's dynamic font.
-				vert = ch == ' ' ? new Rect(0, 0, w, 0) : new Rect(0, size, w, -size),
+				vert = new Rect(0, 0, w, -size),
 				uv = new Rect((ch % 16) / 16f, ((ch / 16) % 16) / 16f, 1 / 16f, 1 / 16f)
 			};
 			return true;
