@@ -87,17 +87,15 @@ namespace UnityEngine
 		public bool isTrigger;
 		public Rigidbody attachedRigidbody { get { return GetComponent<Rigidbody>(); } }
 		/// The world-space box around the collider.
-		public Bounds bounds {
-			get {
-				Bounds lb = LocalBounds();
-				var m = transform.localToWorldMatrix;
-				Bounds b = new Bounds(m.MultiplyPoint3x4(lb.center), Vector3.zero);
-				for (int i = 0; i < 8; i++) {
-					var c = new Vector3((i & 1) == 0 ? lb.min.x : lb.max.x, (i & 2) == 0 ? lb.min.y : lb.max.y, (i & 4) == 0 ? lb.min.z : lb.max.z);
-					b.Encapsulate(m.MultiplyPoint3x4(c));
-				}
-				return b;
+		public Bounds bounds { get { return WorldBounds(LocalBounds(), transform.localToWorldMatrix); } }
+		/// The world box around a local box's eight corners.
+		internal static Bounds WorldBounds(Bounds lb, Matrix4x4 m) {
+			Bounds b = new Bounds(m.MultiplyPoint3x4(lb.center), Vector3.zero);
+			for (int i = 0; i < 8; i++) {
+				var c = new Vector3((i & 1) == 0 ? lb.min.x : lb.max.x, (i & 2) == 0 ? lb.min.y : lb.max.y, (i & 4) == 0 ? lb.min.z : lb.max.z);
+				b.Encapsulate(m.MultiplyPoint3x4(c));
 			}
+			return b;
 		}
 		internal abstract Bounds LocalBounds();
 		/// A hit in local space: the distance along the local ray, the point and the normal.
@@ -385,14 +383,7 @@ namespace UnityEngine
 			get {
 				var mf = GetComponent<MeshFilter>();
 				Mesh mesh = mf != null ? mf.sharedMesh : null;
-				Bounds lb = mesh != null ? mesh.bounds : new Bounds();
-				var m = transform.localToWorldMatrix;
-				Bounds b = new Bounds(m.MultiplyPoint3x4(lb.center), Vector3.zero);
-				for (int i = 0; i < 8; i++) {
-					var c = new Vector3((i & 1) == 0 ? lb.min.x : lb.max.x, (i & 2) == 0 ? lb.min.y : lb.max.y, (i & 4) == 0 ? lb.min.z : lb.max.z);
-					b.Encapsulate(m.MultiplyPoint3x4(c));
-				}
-				return b;
+				return Collider.WorldBounds(mesh != null ? mesh.bounds : new Bounds(), transform.localToWorldMatrix);
 			}
 		}
 	}
