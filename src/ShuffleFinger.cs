@@ -56,6 +56,56 @@ public class ShuffleFinger : Selector
         StartCoroutine("start_anim");
     }
 
+    /// <summary>
+    /// The spotlight hangs over the middle, the camera climbs to camera_y looking down on the
+    /// cards, which are turned face down and kept inside radius. Once none is still falling,
+    /// next_visible_start lets the Next button come.
+    /// </summary>
+    IEnumerator start_anim(){
+        this.tlight = transform.FindChild("ShuffleFingerSpotlight");
+        this.tlight.parent = null;
+        this.tlight.position = Vector3.up * this.tlight.position.y;
+        this.tlight.eulerAngles = Vector3.right * 90;
+        LightFly.Attach(this.tlight).FadeIn(1f);
+
+        List<Card> cards = new List<Card>();
+        foreach(GameObject oshadow in GameObject.FindGameObjectsWithTag("Shadow")){
+            CardShadow shadow = oshadow.GetComponent<CardShadow>();
+            if(!shadow || !shadow.card) continue;
+            shadow.light = this.tlight;
+            Card card = shadow.card.GetComponent<Card>();
+            if(card){
+                card.forceback = true;
+                cards.Add(card);
+            }
+        }
+
+        // camera
+        Transform target = CameraFly.Instance.CreateLookTarget(1f);
+        iTween.Stop(target.gameObject);
+        iTween.MoveTo(target.gameObject, iTween.Hash(
+            "position", Vector3.zero,
+            "time", 2f,
+            "easetype", iTween.EaseType.easeOutSine));
+        iTween.MoveTo(CameraFly.Instance.gameObject, iTween.Hash(
+            "position", new Vector3(0, this.camera_y, -1f),
+            "time", 2f,
+            "easetype", iTween.EaseType.easeOutSine));
+
+        // The cards lie once none of them is above the floor by more than its own size.
+        while(true){
+            bool lying = true;
+            foreach(Card card in cards){
+                if(card && Card.HEIGHT_SCALE < card.transform.position.y){
+                    lying = false;
+                }
+            }
+            if(lying) break;
+            yield return null;
+        }
+        this.next_visible_start = true;
+    }
+
     private Vector3 first_fingure_position = Vector3.zero;
 
 	void Update () {

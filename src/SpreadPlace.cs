@@ -82,6 +82,7 @@ public class SpreadPlace : CenterMenu
                     cardplaces[i].StartAnim();
                 }
             }
+            StartCoroutine("draw_orbpanel");
 
         } // end !center_flag
         center_flag = true;
