@@ -22,7 +22,7 @@ public static partial class Stage
 		sd.vcard = CardPrefab();
 		sd.vshufflefinger = ScreenPrefab("ShuffleFinger", go => {
 			Make.Spot("ShuffleFingerSpotlight", go.transform, new Vector3(0, 20, 0));
-			Make.Text("NextButton", go.transform, new Vector3(1.4f, -1.7f, -0.01f), 0.22f, "", 1.1f);
+			Lower(Make.Text("NextButton", go.transform, new Vector3(1.4f, -1.7f, -0.01f), 0.22f, "", 1.1f).gameObject, 0.22f);
 			go.Add<ShuffleFinger>();
 		});
 		sd.vshufflecut = ScreenPrefab("ShuffleCut", go => {
