@@ -57,7 +57,10 @@ public class ReadingTests
 		string data = HostSession.NewDataPath();
 		using (AtMenu(data)) { }
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
-		SavePath.Serialize("category.txt", "id\ttitle\tnote\tevent\n1\tLove\tFeelings\t0\n9\tLuck\tNo spreads yet\t0\n", "serverterms");
+		// In a domain of its own: the app keeps the first data folder it saw for the process.
+		AppDomain domain = AppDomain.CreateDomain("terms", null, AppDomain.CurrentDomain.SetupInformation);
+		domain.DoCallBack(SaveTerms);
+		AppDomain.Unload(domain);
 		using (var app = AtMenu(data)) {
 			app.Tap("Readings by theme", 4);
 			app.Run(RightArrow);
@@ -65,6 +68,11 @@ public class ReadingTests
 			Assert.Contains("header: Spread", s);
 			Assert.Contains("No spreads here.", app.Run("screen"));
 		}
+	}
+
+	static void SaveTerms()
+	{
+		SavePath.Serialize("category.txt", "id\ttitle\tnote\tevent\n1\tLove\tFeelings\t0\n9\tLuck\tNo spreads yet\t0\n", "serverterms");
 	}
 
 	[Fact]
