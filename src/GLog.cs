@@ -195,12 +195,13 @@ public partial class GLog : MonoBehaviour
 				yield return StartCoroutine (put_values_and_init (values2));
 				quick_logs.Clear ();
 				
-				// The files read are deleted once the send returns, whatever state values2 ended
-				// in.
+				// The files read are deleted once the send is loaded; after an error they are sent
+				// again next cycle.
 				RunThread rt = new RunThread (delegate() {
 					lock (guard) {
-						foreach(string erase_log in erase_logs)
-							SavePath.Delete (erase_log, PATH);
+						if (values2.state == Values.State.Loaded)
+							foreach(string erase_log in erase_logs)
+								SavePath.Delete (erase_log, PATH);
 					}
 				});
 				while(rt.alive)yield return 0;

@@ -26,6 +26,9 @@ namespace UnityEngine
 			time += deltaTime;
 			realtimeSinceStartup += step;
 			frameCount++;
+			// Frames run faster than the clock, but not while a request is out: then they take real
+			// time, so the app's network timeouts measure the wait the server really takes.
+			if (WWW.pending > 0) Thread.Sleep((int)(step * 1000));
 		}
 	}
 
@@ -253,6 +256,7 @@ namespace UnityEngine
 	public sealed class WWW : IDisposable
 	{
 		volatile bool done;
+		internal static int pending;
 		public string url { get; private set; }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
@@ -266,6 +270,7 @@ namespace UnityEngine
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
 			this.url = url;
+			Interlocked.Increment(ref pending);
 			var t = new Thread(() => Run(postData, headers)) { IsBackground = true };
 			t.Start();
 		}
@@ -304,6 +309,7 @@ namespace UnityEngine
 				error = e.Message;
 			}
 			done = true;
+			Interlocked.Decrement(ref pending);
 		}
 		public void Dispose() { }
 	}
