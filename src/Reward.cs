@@ -386,6 +386,23 @@ public class Reward : MonoBehaviour {
 
             bool finish_alert = false;
             finish_alert = false;
+            int add_crystal = 0;
+            for (int crystal = reward_points.Dequeue(); crystal != 0; crystal = reward_points.Dequeue()){
+                Messages.Message.CalcPresent("reward", 0, crystal, 0, 0);
+                add_crystal += crystal;
+            }
+            if (add_crystal != 0){
+                reward_points.Save();
+                Dialog dialog = StepDirector.Instance.AddDialog();
+                dialog.text = string.Format(UIString.Get("add-crystal"), add_crystal);
+                dialog.OnSubmit(UIString.Get("confirm"), delegate() {
+                    finish_alert = true;
+                    return true;
+                });
+            }
+            else{
+                finish_alert = true;
+            }
             
             while(!finish_alert)
             {
