@@ -66,6 +66,14 @@ public class RewardTests
 			Assert.Contains("admob: banner hidden", paused);
 			Assert.DoesNotContain("banner shown", paused);
 			Assert.Contains("admob: banner shown", app.Run("resume"));
+
+			// The plan, bought on the Monthly screen, hides the banner, also after a resume.
+			app.SetPaid();
+			app.Tap("Monthly plan");
+			Assert.Contains("admob: banner hidden", app.Tap("Start the monthly plan"));
+			string resumed = app.Run("pause\nresume");
+			Assert.Contains("admob: banner hidden", resumed);
+			Assert.DoesNotContain("banner shown", resumed);
 		}
 	}
 }
