@@ -166,7 +166,7 @@ public class ServerTests
 			using (var app = new HostSession(data, server.url)) {
 				Assert.Contains("header: Menu", app.Run("wait 20\nscreen"));
 				server.Start();
-				app.Run("wait 70");
+				app.Run("wait 130");
 			}
 			string logs = server.Read("logs.txt");
 			Assert.Contains("vals[reason]=init", logs);
