@@ -74,6 +74,7 @@ public static partial class Prefabs
 		}
 		Resources.Register("Menus/HMenu", () => hmenu.gameObject);
 		Resources.Register("Menus/ScrollBorder", () => scrollBorder.gameObject);
+		Resources.Register("Menus/ResultMenu", () => resultMenu.gameObject);
 		RegisterMoreResources();
 	}
 	static partial void RegisterMoreResources();
