@@ -76,9 +76,6 @@ public static class Host
 			for(int i = 0; i < frames; i++) { Player.Frame(); }
 			break;
 		}
-		case "debug":
-			Console.WriteLine(Player.DebugCoroutines());
-			break;
 		case "screen":
 			PrintScreen();
 			break;

@@ -52,6 +52,16 @@ public sealed class HostSession : IDisposable
 	public string Tap(string text, float wait = 2f) { return Run("tap " + Find(text) + "\nwait " + wait); }
 
 	/// <summary>
+	/// Runs code inside the program's AppDomain; what it hands back with
+	/// AppDomain.CurrentDomain.SetData("result", …) is returned.
+	/// </summary>
+	public object Inside(CrossAppDomainDelegate code)
+	{
+		domain.DoCallBack(code);
+		return domain.GetData("result");
+	}
+
+	/// <summary>
 	/// The test's own call that makes the billing stand-in answer paid.
 	/// </summary>
 	public void SetPaid() { runner.SetPaid(); }

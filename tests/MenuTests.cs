@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -22,16 +21,9 @@ public class MenuTests
 	/// What the app holds that the screen does not show, read inside the host's AppDomain:
 	/// crystals, stamina, plan, banner, title music volume and the logs queued for the server.
 	/// </summary>
-	static AppDomain Domain(HostSession app)
-	{
-		return (AppDomain)typeof(HostSession).GetField("domain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
-	}
-
 	static string State(HostSession app)
 	{
-		AppDomain domain = Domain(app);
-		domain.DoCallBack(ReadState);
-		return (string)domain.GetData("state");
+		return (string)app.Inside(ReadState);
 	}
 
 	static void ReadState()
@@ -39,13 +31,13 @@ public class MenuTests
 		var sb = new StringBuilder();
 		sb.AppendFormat("crystal={0} stamina={1}/{2} monthly={3} banner={4}", Data.crystal_num, Data.player.stamina,
 			Data.player.max_stamina, PurchaseDirector.Instance.is_monthly, AdMobManager.instance.bannerShown);
-		var bg = (AudioSource)typeof(StepDirector).GetField("bg_source", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		var bg = Array.Find(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip && a.clip.name == "bg");
 		sb.Append(" music=" + (bg ? bg.volume.ToString(System.Globalization.CultureInfo.InvariantCulture) : "none"));
 		foreach (string no in SavePath.List("glogs")) {
 			var log = SavePath.DeSerialize(no, "glogs") as GLog.Values;
 			if (log != null) sb.Append("\nlog " + Uri.UnescapeDataString(Encoding.UTF8.GetString(log.form.data)));
 		}
-		AppDomain.CurrentDomain.SetData("state", sb.ToString());
+		AppDomain.CurrentDomain.SetData("result", sb.ToString());
 	}
 
 	[Fact]
@@ -100,7 +92,7 @@ public class MenuTests
 	{
 		using (var app = Menu()) {
 			// Nothing in the app sets the need yet: the test sets it as a reading would.
-			Domain(app).DoCallBack(NeedFive);
+			app.Inside(NeedFive);
 			app.Tap("Add crystals");
 			string store = app.Run("screen");
 			// 6 is the smallest pack that covers 5; 13 for 9.99 and 40 for 29.99 give more per price.

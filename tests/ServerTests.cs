@@ -177,32 +177,22 @@ public class ServerTests
 	[Fact]
 	public void MessagesGrantEachPresentOnce()
 	{
-		using (var server = new LogServerRun()) {
-			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", HostSession.NewDataPath());
-			Environment.SetEnvironmentVariable("GLOG_SERVER_URL", server.url);
-			AppDomain domain = AppDomain.CreateDomain("messages", null, AppDomain.CurrentDomain.SetupInformation);
-			try {
-				domain.DoCallBack(PresentTwice);
-				// Message 3 has ended; 1 gives 5 crystals, 2 a coin, and only the first time.
-				Assert.Equal("1:クリスタル 5獲得! 2:コイン 1獲得! 5/1;1:2:5/1;", domain.GetData("presents"));
-			} finally {
-				AppDomain.Unload(domain);
-			}
+		using (var server = new LogServerRun())
+		using (var app = new HostSession(serverUrl: server.url)) {
+			app.Run("wait 20");
+			// Message 3 has ended; 1 gives 5 crystals, 2 a coin, and only the first time.
+			Assert.Equal("1:クリスタル 5獲得! 2:コイン 1獲得! 5/1;1:2:5/1;", app.Inside(PresentTwice));
 		}
 	}
 
 	static void PresentTwice()
 	{
-		Console.SetOut(TextWriter.Null);
-		Console.SetError(TextWriter.Null);
-		Host.Start();
-		Host.Run("wait 20");
 		string r = string.Empty;
 		for (int i = 0; i < 2; i++) {
 			foreach (Messages.Message m in new Messages())
 				r += m.no + ":" + m.Present().Replace("\n", " ");
 			r += Data.crystal_num + "/" + Data.coin_num + ";";
 		}
-		AppDomain.CurrentDomain.SetData("presents", r);
+		AppDomain.CurrentDomain.SetData("result", r);
 	}
 }

@@ -7,7 +7,7 @@ public class StartTests
 	{
 		string data = HostSession.NewDataPath();
 		using (var app = new HostSession(data)) {
-			string loading = app.Run("wait 0.5\nscreen");
+			string loading = app.Run("screen");
 			Assert.Contains("header: Loading", loading);
 			Assert.Contains("PlayerStatus: New", loading);
 			string menu = app.Run("wait 20\nscreen");

@@ -255,7 +255,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static string DebugCoroutines() { return string.Join("\n", coroutines.Select(c => c.owner.GetType().Name + "." + c.method_name + " waits " + c.waiting + " frame " + c.frame + " done " + c.done).ToArray()); }
 		// ---- invokes ----
 		internal static void AddInvoke(MonoBehaviour b, string name, float t, float repeat) {
 			invokes.Add(new InvokeEntry { owner = b, method = name, at = Time.time + t, repeat = repeat });
