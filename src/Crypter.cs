@@ -27,16 +27,18 @@ public class Crypter
 		// The separator keeps pairs such as ("ab","c") and ("a","bc") from sharing a key.
 		string key = salt + "_=_=_SALT_SEP_PASSWD_=_=_" + passwd;
 		RijndaelManaged ret = null;
-		if (cache_rijndaels.TryGetValue(key, out ret)) {
-			return ret;
-		} else {
-			return null;
+		// Saves run on worker threads at once, so the shared cache is locked.
+		lock (cache_rijndaels) {
+			cache_rijndaels.TryGetValue(key, out ret);
 		}
+		return ret;
 	}
 	private static void SetCacheRijndael(string salt, string passwd, RijndaelManaged rijndael)
 	{
 		string key = salt + "_=_=_SALT_SEP_PASSWD_=_=_" + passwd;
-		cache_rijndaels[key] = rijndael;
+		lock (cache_rijndaels) {
+			cache_rijndaels[key] = rijndael;
+		}
 	}
 
 	private RijndaelManaged rijndael = null;
