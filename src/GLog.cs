@@ -206,23 +206,23 @@ public partial class GLog : MonoBehaviour
 				});
 				while(rt.alive)yield return 0;
 				erase_logs.Clear ();
-				// nos is rebuilt from disk so files written by add_save during the send are seen
-				// next cycle.
-				nos.Clear ();
-				RunThread rt2 = new RunThread (delegate() {
-					lock (guard) {
-						List<string> ps = SavePath.List (PATH);
-						foreach (string p in ps) {
-							try {
-								int no = int.Parse (p);
-								nos [no] = p;
-							} catch {
-							}
+			}
+			// nos is rebuilt from disk so files written by add_save since the last scan are seen
+			// next cycle.
+			nos.Clear ();
+			RunThread rt2 = new RunThread (delegate() {
+				lock (guard) {
+					List<string> ps = SavePath.List (PATH);
+					foreach (string p in ps) {
+						try {
+							int no = int.Parse (p);
+							nos [no] = p;
+						} catch {
 						}
 					}
-				});
-				while(rt2.alive)yield return 0;
-			}
+				}
+			});
+			while(rt2.alive)yield return 0;
 			
 			// Real time is used so the wait does not stretch or shrink with Time.timeScale.
 			float t = Time.realtimeSinceStartup;

@@ -319,7 +319,8 @@ public class HSelector : Selector {
 	bool touched = false;
 	protected bool ended;
 	/// <summary>
-	/// Only the first touch on this selector is acted on, including a touch that opens a dialog.
+	/// Only the first touch on this selector that changes the step is acted on. A touch that opens
+	/// the offerwall or a dialog leaves this screen as it is, so the next touch is acted on too.
 	/// </summary>
 	public virtual void OnTouch(HMenu menu) {
 		if(ended) { return; }
@@ -356,9 +357,11 @@ public class HSelector : Selector {
 			break;
 		case "appc-reward":
 			Reward.Instance.OpenAppcReward("rew_crystal_1");
+			touched = false;
 			break;
 		case "appdriver-reward":
 			Reward.Instance.OpenAppDRwd();
+			touched = false;
 			break;
 		case "history":
 			StepDirector.Instance.step = StepDirector.Step.HistorySelect;
@@ -391,6 +394,7 @@ public class HSelector : Selector {
 				);
 				dlg.OnCancel(UIString.Get("cancel"));
 			}
+			touched = false;
 			break;
 		case "information":
 			StepDirector.Instance.step = StepDirector.Step.Information;
@@ -412,6 +416,7 @@ public class HSelector : Selector {
 				);
 				dlg.OnCancel(UIString.Get("cancel"));
 			}
+			touched = false;
 			break;
 		}
 	}

@@ -229,7 +229,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void PrivacyDialogOpensTheAddressOrCancelsAndOneTapPerMenu()
+	public void PrivacyDialogOpensTheAddressOrCancelsAndTheMenuStillAnswers()
 	{
 		using (var app = Menu()) {
 			app.Tap("Settings and help");
@@ -237,9 +237,9 @@ public class MenuTests
 			Assert.Contains("text \"Open the privacy policy?\"", app.Run("screen"));
 			Assert.Contains("open-url: https://example.com/privacy", app.Tap("Open\" at"));
 			Assert.DoesNotContain("privacy policy?", app.Run("screen"));
-			// The menu took its one tap: another one opens nothing.
+			// The dialog left the menu as it was: another tap opens it again.
 			app.Tap("Open the privacy policy");
-			Assert.DoesNotContain("privacy policy?", app.Run("screen"));
+			Assert.Contains("text \"Open the privacy policy?\"", app.Run("screen"));
 		}
 		using (var app = Menu()) {
 			app.Tap("Settings and help");
@@ -247,6 +247,8 @@ public class MenuTests
 			string cancel = app.Tap("Cancel");
 			Assert.DoesNotContain("open-url", cancel);
 			Assert.DoesNotContain("privacy policy?", app.Run("screen"));
+			app.Tap("Change the language");
+			Assert.Contains("header: Language", app.Run("screen"));
 		}
 	}
 

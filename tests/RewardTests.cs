@@ -21,6 +21,10 @@ public class RewardTests
 				Assert.Contains("text \"Offers\"", menu);
 				Assert.DoesNotContain("text \"Get crystals for free\"", menu);
 				Assert.Contains("offerwall: open media=0 uid=1", app.Tap("Offers"));
+				// The offerwall left the menu as it was: another entry still opens its screen.
+				app.Run("pause\nresume");
+				app.Tap("Add crystals");
+				Assert.Contains("header: Store", app.Run("screen"));
 			}
 			server.WriteTerm("rewards.txt", "site\tpoint2crystal\tvisible_android\nappdriver\t0\t1\nappc\t5\t1\n");
 			using (var app = new HostSession(null, server.url)) {

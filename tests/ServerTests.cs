@@ -143,6 +143,9 @@ public class ServerTests
 				app.SetPaid();
 				app.Tap("Store");
 				app.Tap("1 Crystal", 3);
+				// Logs queued in this session are sent in it, after one send cycle.
+				app.Run("wait 130");
+				Assert.Matches("(?m)^1\ttype=economy&.*vals\\[reason\\]=init&", server.Read("logs.txt"));
 			}
 			using (var app = new HostSession(data, server.url)) {
 				Assert.Contains("uid=1", app.Run("wait 20"));
