@@ -66,7 +66,7 @@ public class CheckTime
 		foreach (var i in cnts.Keys) {
 			// Mean per call. For example, 0.3 s over 3 calls gives 0.1.
 			float avg = sums[i] / cnts[i];
-			Debug.Log(i + " = avg:" + avg + ", sum:" + sums[i] + ", cnt:" + cnts[i] + ", last:" + lasts[i]);
+			Debug.Log(i + " = avg:" + avg + ", sum:" + sums[i] + ", cnt:" + cnts[i] + ", last:" + GetLast(i));
 		}
 	}
 }

@@ -100,6 +100,9 @@ public class Data {
         one_date = System.DateTime.UtcNow;
         one_day_cnt = 0;
         total_day_cnt = 0;
+        coin_num = 0;
+        friend_point = 0;
+        _crystal_num = 0;
 
         // The old uid is captured before clearing so the "init" log can refer to the previous
         // account.

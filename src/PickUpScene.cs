@@ -68,10 +68,10 @@ public class ResultListP {
             if (year_month < min) min = year_month;
         }
 
-        min_year = min / 12;
-        min_month = min % 12;
-        max_year = max / 12;
-        max_month = max % 12;
+        min_year = (min - 1) / 12;
+        min_month = (min - 1) % 12 + 1;
+        max_year = (max - 1) / 12;
+        max_month = (max - 1) % 12 + 1;
         return (max - min) + 1 +2;
     }
 

@@ -113,7 +113,7 @@ public class ResourceStrings : List<ResourceHash> {
             if(lines[i] == string.Empty) {
                 continue;
             }
-            var vals = lines[i].Trim ().Split ('\t');
+            var vals = lines[i].Trim (' ', '\r').Split ('\t');
             ResourceHash lhash = new ResourceHash();
             for(int v=0 ; v<headers.Length ; v++) {
                 if(vals.Length <= v) {
@@ -201,10 +201,10 @@ public class ResourceStrings : List<ResourceHash> {
                 continue;
             }
             if(n == idx) {
-                var vals = lines[i].Trim ().Split ('\t');
+                var vals = lines[i].Trim (' ', '\r').Split ('\t');
                 lhash = new ResourceHash();
                 for(int ii=0 ; ii<headers.Length ; ii++) {
-                    lhash[headers[ii]] = vals[ii];
+                    lhash[headers[ii]] = ii < vals.Length ? vals[ii] : string.Empty;
                 }
             }
             n++;
@@ -271,7 +271,7 @@ public class ResourceHash : Dictionary<string,string>
             if(cache_floats.TryGetValue(key, out fv)) {
                 return fv;
             }
-            fv = float.Parse (this[key]);
+            fv = float.Parse (this[key], System.Globalization.CultureInfo.InvariantCulture);
             cache_floats[key] = fv;
             return fv;
         }
@@ -316,8 +316,8 @@ public class ResourceHash : Dictionary<string,string>
         }
         float n = 0;
         try {
-            n = float.Parse (v.Substring (0, lp));
-            return (n * src_val);
+            n = float.Parse (v.Substring (0, lp), System.Globalization.CultureInfo.InvariantCulture);
+            return (n * src_val / 100);
         }
         catch {
         }
@@ -361,7 +361,7 @@ public class ResourceHash : Dictionary<string,string>
         string [] ar = this[key].Split(',');
         foreach(string v in ar) {
             if(v != string.Empty) {
-                r.Add (float.Parse(v));
+                r.Add (float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
             }
         }
         ret = r.ToArray();

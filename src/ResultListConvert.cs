@@ -15,7 +15,8 @@ public class ResultListConvert : MonoBehaviour
   
   /// <summary>
   /// Copies each saved result into ResultListP unless it already exists there, one per frame on a
-  /// worker thread. Count is read on every pass, so results added during the loop are included.
+  /// worker thread. A result added during the loop sorts to index 0, already passed; OpenSpread
+  /// sets it in ResultListP itself.
   /// </summary>
   IEnumerator convert_loop(){
     for(int i=0;i<ResultList.Instance.Count;++i){
@@ -35,9 +36,9 @@ public class ResultListConvert : MonoBehaviour
   		yield return 0;
     }
     Debug.Log("Converted LisultP:"+ResultList.Instance.Count);
-    ResultList.Instance.ClipMax();
     // From here on, ResultList.Add trims the list to MAX.
     _converted = true;
+    ResultList.Instance.ClipMax();
     enabled = false;
   }
 }

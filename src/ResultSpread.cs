@@ -54,9 +54,9 @@ public class ResultSpread{
       bs.AddRange(System.BitConverter.GetBytes(i16));
       SpreadData.CardPosition pos = spread_data.positions[i];
       sb.Append(
-        pos.position.x+","+
-        pos.position.y+","+
-        pos.degree+","+
+        pos.position.x.ToString(System.Globalization.CultureInfo.InvariantCulture)+","+
+        pos.position.y.ToString(System.Globalization.CultureInfo.InvariantCulture)+","+
+        pos.degree.ToString(System.Globalization.CultureInfo.InvariantCulture)+","+
         pos.title.Replace(',',' ')+","+
         state.result.name.Replace(',',' ')+",");
     }

@@ -178,7 +178,7 @@ public class SavePath {
 
     private static string Now {
         get {
-            return Convert.ToString(DateTime.Now.Ticks, 16);
+            return Convert.ToString(DateTime.UtcNow.Ticks, 16);
         }
     }
 
@@ -194,7 +194,7 @@ public class SavePath {
             string [] fns = Directory.GetFiles(dp, filename+".*");
             foreach(string fn in fns) {
                 Match m = reg.Match(fn);
-                if(m.Success) {
+                if(m.Success && Path.GetFileName(fn) == filename + m.Value) {
                     rets.Add (Convert.ToInt64(m.Groups["time"].Value, 16), fn);
                 }
             }

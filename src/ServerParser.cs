@@ -88,6 +88,11 @@ public class ServerParser : Parser
 			{
 				for (;;)
 				{
+					// A rule that holds for all later times ends in the last year there is.
+					if (now.Year == DateTime.MaxValue.Year)
+					{
+						break;
+					}
 					this.s2e_dt = now;
 					switch (j)
 					{

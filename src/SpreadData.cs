@@ -101,12 +101,13 @@ public class SpreadData
 				var points = hash.FloatArray("points");			// vector
 
 				// points holds three floats per result: x, y and degree. For example, 4 results
-				// need 12 floats. A mismatch here is only logged.
+				// need 12 floats. A mismatch here is only logged, and a result without its three
+				// floats gets no position.
 				if (results.Length * 3 != points.Length) {
 					Debug.Log("Notice: UnMatch CardPosition Length\tNo="+this.id+"\t"+results.Length+" * 3 != "+points.Length);
 				}
 
-				for (int i = 0; i < results.Length; ++i) {
+				for (int i = 0; i < results.Length && i*3+2 < points.Length; ++i) {
 					CardPosition pos = new CardPosition();
 					pos.title = results[i];
 					pos.position = new Vector2(points[i*3], points[i*3+1]);

@@ -288,6 +288,7 @@ public class MenuTests
 			app.Tap("Erase all data");
 			app.Tap("Erase\"");
 			Assert.Contains("header: Tarot", app.Run("screen"));
+			Assert.Matches(@"^crystal=0 (.|\n)*\[crystal\]=0&[^\n]*\[reason\]=init", State(app));
 		}
 		using (var app = Menu(data)) {
 			Assert.Contains("crystal=0 ", State(app));

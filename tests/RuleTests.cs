@@ -69,6 +69,10 @@ public class ParserTests
 		var sp = new ServerParser();
 		// Time values are float minutes, exact to the minute only up to about 2041.
 		int year = DateTime.Now.Year + 1;
+		// A rule that holds from now on ends in the last year there is.
+		sp.ResetTimeEnd();
+		Assert.True(sp.Check("now > time(2015, 1, 1)"));
+		Assert.Equal(DateTime.MaxValue.Year, sp.SecondToEnd().Year);
 		sp.ResetTimeEnd();
 		Assert.True(sp.Check("now < time(" + (year + 1) + ", 1, 1)"));
 		DateTime end = sp.SecondToEnd();
