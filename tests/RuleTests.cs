@@ -84,6 +84,21 @@ public class ParserTests
 	}
 }
 
+public class SpreadDataTests
+{
+	[Fact]
+	public void PointsReadAlikeOnAnyLocale()
+	{
+		var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+		System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			Assert.Equal(new Vector2(2.5f, -1.5f), new SpreadData("3").positions[6].position);
+		} finally {
+			System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+		}
+	}
+}
+
 public class WebColorTests
 {
 	static Color32 C(string val) { return (Color32)WebColor.Parse(val); }
