@@ -17,7 +17,7 @@ public class CalendarFooterPanelAssistant : AdPanelAssistant {
     fsize *= 1f / fsize.x * Screen.width; 
 
     Rect rect = base.ScreenSize();
-    rect.yMin += fsize.y;
+    rect.y += fsize.y;
     rect.height -= fsize.y;
 
     rect.height -= csize.y;

@@ -12,7 +12,7 @@ public class HeaderFooterPanelAssistant : AdPanelAssistant {
 		// 左右にheader,footer, 変更しない
 	
 		Rect rct = base.ScreenSize();
-		rct.yMin += footer_size.y;
+		rct.y += footer_size.y;
 		rct.height -= footer_size.y + header_size.y;
 		
 		return rct;

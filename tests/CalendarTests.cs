@@ -52,10 +52,12 @@ public class CalendarTests
 			string month = DateTime.Now.ToString("y");
 			Assert.Contains("text \"" + month + "\"", app.Run("screen"));
 			// The arrows sit low beside the calendar.
-			Assert.Contains("text \"" + DateTime.Now.AddMonths(-1).ToString("y") + "\"", app.Run("tap 48 153\nwait 3\nscreen"));
-			Assert.Contains("text \"" + month + "\"", app.Run("tap 592 153\nwait 3\nscreen"));
+			Assert.Contains("text \"" + DateTime.Now.AddMonths(-1).ToString("y") + "\"", app.Run("tap 48 201\nwait 3\nscreen"));
+			Assert.Contains("text \"" + month + "\"", app.Run("tap 592 201\nwait 3\nscreen"));
 
 			string list = app.Run("tap " + Today(app) + "\nwait 3\nscreen");
+			// The day's list fills from the footer (160) up to 640, under the calendar's upper half.
+			Assert.Contains("</height>\" at 320 427", list);
 			Assert.Contains("text \"One card\\n<height=60%>" + DateTime.Now.ToString("yyyy/MM/dd"), list);
 			Assert.Contains("text \"my first note\"", list);
 			Assert.Contains("text \"Replay\"", list);

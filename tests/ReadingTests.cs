@@ -4,7 +4,7 @@ using Xunit;
 
 public class ReadingTests
 {
-	const string RightArrow = "tap 592 480\nwait 1.5";
+	const string RightArrow = "tap 592 528\nwait 1.5";
 
 	/// <summary>
 	/// A shown text's glyphs sit a little below its tap box: taps a few pixels above the middle.
@@ -27,11 +27,11 @@ public class ReadingTests
 	{
 		using (var app = AtMenu()) {
 			app.Tap("Readings by theme", 4);
-			Assert.Equal("320 466", app.Find("Love"));
+			Assert.Equal("320 514", app.Find("Love"));
 			app.Run(RightArrow);
-			Assert.Equal("320 466", app.Find("Work"));
+			Assert.Equal("320 514", app.Find("Work"));
 			app.Run("drag 500 480 200 480\nwait 2");
-			Assert.Equal("320 466", app.Find("Money"));
+			Assert.Equal("320 514", app.Find("Money"));
 			string spreads = app.Tap("Money", 4) + app.Run("screen");
 			Assert.Contains("action=select label=3-Money", spreads);
 			Assert.Contains("header: Spread", spreads);

@@ -16,7 +16,8 @@ public class StartTests
 			Assert.Contains("text \"Monthly plan\"", menu);
 			Assert.Contains("text \"History\"", menu);
 			Assert.DoesNotContain("text \"Calendar\"", menu);
-			Assert.Contains("text \"Readings by theme\"", menu);
+			// The list starts right under the header band (848 to 960).
+			Assert.Contains("text \"Readings by theme\" at 320 829", menu);
 		}
 		using (var app = new HostSession(data)) {
 			string menu = app.Run("wait 20\nscreen");
