@@ -231,7 +231,7 @@ public class CardSelector : Selector {
 		float now_y = CameraFly.Instance.transform.position.y;
 
 		// Starts from the camera's current yaw so the orbit continues without a jump.
-		now_ydeg = Quaternion.FromToRotation(Vector3.forward, CameraFly.Instance.transform.position).eulerAngles.y;
+		now_ydeg = Quaternion.FromToRotation(-Vector3.forward, CameraFly.Instance.transform.position).eulerAngles.y;
 		float end_ydeg = 0;
 
 		Vector3 camera_pos = CameraFly.Instance.transform.position;

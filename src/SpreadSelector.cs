@@ -157,7 +157,7 @@ public class SpreadSelector : HorizontalMenus
     private float CameraYDeg (float x) {
         // Scrolling across the full list width turns the view 360°. Example: 4 panels with x = 2 *
         // oneWidth give 180°, plus the drift.
-        return x / oneWidth / panels.Count * 360 + time_camera_y_deg;
+        return x / oneWidth / Mathf.Max(1, panels.Count) * 360 + time_camera_y_deg;
     }
 
     protected override void SendCenter () {

@@ -67,7 +67,15 @@ public class ReadingTests
 			string s = app.Tap("Luck", 4) + app.Run("screen");
 			Assert.Contains("header: Spread", s);
 			Assert.Contains("No spreads here.", app.Run("screen"));
+			// The empty ring leaves the camera in place, so the dialog's Back is on screen and answers.
+			Assert.Contains("header: Category", app.Tap("Back", 3) + app.Run("screen"));
 		}
+	}
+
+	static void CameraAside()
+	{
+		UnityEngine.Vector3 p = UnityEngine.Camera.main.transform.position;
+		AppDomain.CurrentDomain.SetData("result", (float)Math.Sqrt(p.x * p.x + p.z * p.z));
 	}
 
 	static void SaveTerms()
@@ -80,7 +88,13 @@ public class ReadingTests
 	{
 		using (var app = AtMenu()) {
 			app.Tap("Free reading", 4);
-			app.Tap("One card", 4);
+			// The camera orbits on from where the spreads left it, never through the middle.
+			app.Run("tap " + app.Find("One card"));
+			float near = float.MaxValue;
+			for (int i = 0; i < 30; i++, app.Run("wait 0.01"))
+				near = Math.Min(near, (float)app.Inside(CameraAside));
+			Assert.True(near > 6, "camera " + near + " from the middle");
+			app.Run("wait 3");
 			Assert.DoesNotContain("text \"Major\"", app.Run("screen"));
 			TapText(app, "Marseille", 3);
 			string s = app.Run("screen");
