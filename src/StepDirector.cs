@@ -385,8 +385,9 @@ public class StepDirector : MonoBehaviour {
 		case Step.OpenHistorySpread:
 		{
 			// Without a stored result there is nothing to replay, so the flow passes straight on
-			// to OpenCard.
+			// to OpenCard, and this pass-through step leaves the back history.
 			if(result_spread == null) {
+				this.steps.RemoveAt(this.steps.Count-1);
 				step = step+1;
 			} else {
 				Transform trans = (Transform)Instantiate(vopenspread);
