@@ -29,6 +29,8 @@ public class HAutoMenu : HMenu {
 			if(max_lpos.y < pos.y) max_lpos = pos;
 			pos = transform.InverseTransformPoint(r.bounds.min);
 			if(pos.y < min_lpos.y) min_lpos = pos;
+			// A direct call (flag None) only measures; a rebuild also unsubscribes and counts.
+			if(redraw == Word.RedrawFlag.None) return;
 			word.meshChange -= mesh_func;
 			change_cnt++;
 		};
@@ -52,7 +54,7 @@ public class HAutoMenu : HMenu {
 				npos.y = - title_word.renderer.bounds.size.y - margin*2;
 				note_word.transform.localPosition = npos;
 			}
-			// Calling it directly measures the current bounds and unsubscribes right away.
+			// Calling it directly measures the current bounds; the subscription stays for the rebuild.
 			mesh_func(title_word, Word.RedrawFlag.None);
 		}
 
