@@ -387,7 +387,8 @@ public class Word : MonoBehaviour {
 							break;
 						case "outlinewidth":
 							var outline_width = new XmlLayout.StyleValuePer();
-							var wval = float.Parse(m.Groups["val"].Value);
+							float wval;
+							if(!float.TryParse(m.Groups["val"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out wval)) goto default;
 							outline_width.fval = wval;
 							// A percentage is taken relative to the enclosing value. An absolute
 							// 20 with 50% gives 10. A fraction of 0.5 with 50% gives a fraction of
@@ -416,15 +417,16 @@ public class Word : MonoBehaviour {
 							this.Add (cinfo);
 							cinfo.outlineWidth = outline_width;
 							break;
-						case "ontline":
+						case "outline":
 							cinfo = cinfo.CopyProperty();
 							cstack.Push (cinfo);
 							this.Add (cinfo);
-							cinfo.outlinePosition = (short)Enum.Parse(typeof(OutlinePosition), m.Groups["val"].Value, true);
+							cinfo.outlinePosition = (short)(OutlinePosition)Enum.Parse(typeof(OutlinePosition), m.Groups["val"].Value, true);
 							break;
 						case "size":
 							var size = new XmlLayout.StyleValuePer();
-							var sval = float.Parse(m.Groups["val"].Value);
+							float sval;
+							if(!float.TryParse(m.Groups["val"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out sval)) goto default;
 							size.fval = sval;
 							if(m.Groups["unit"].Value == "%"){
 								var skod = false;
@@ -451,7 +453,8 @@ public class Word : MonoBehaviour {
 							break;
 						case "height":
 							var height = new XmlLayout.StyleValuePer();
-							var hval = float.Parse(m.Groups["val"].Value);
+							float hval;
+							if(!float.TryParse(m.Groups["val"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out hval)) goto default;
 							height.fval = hval;
 							if(m.Groups["unit"].Value == "%"){
 								var skod = false;
@@ -478,7 +481,8 @@ public class Word : MonoBehaviour {
 							break;
 						case "linespace":
 							var line_space = new XmlLayout.StyleValuePer();
-							var lval = float.Parse(m.Groups["val"].Value);
+							float lval;
+							if(!float.TryParse(m.Groups["val"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out lval)) goto default;
 							line_space.fval = lval;
 							if(m.Groups["unit"].Value == "%"){
 								var skod = false;
@@ -502,6 +506,13 @@ public class Word : MonoBehaviour {
 							cstack.Push (cinfo);
 							this.Add (cinfo);
 							cinfo.lineSpace = line_space;
+							break;
+						default:
+							// A value that is no number is dropped: the enclosing style goes on, and the
+							// closing tag still pairs with this entry.
+							cinfo = cinfo.CopyProperty();
+							cstack.Push (cinfo);
+							this.Add (cinfo);
 							break;
 						}
 					}else if(m.Groups["close"].Success){
@@ -531,7 +542,7 @@ public class Word : MonoBehaviour {
 						is_lastrn = true;
 					}else{
 						is_lastrn = false;	// 最後が '\r' ではない
-						this.drawLength ++;
+						if(chr != '\n') this.drawLength ++;
 					}
 					ci_cur.sb.Append(dchr);
 					this.wraps[ci] = Word.CheckWrap(dchr);
@@ -1345,7 +1356,7 @@ public class Word : MonoBehaviour {
 					vertices[vseek++] = vec;
 					cur.x += x;
 				}
-				var out_pos = outlinePosition;
+				var out_pos = cinfo.outlinePosition < 0 ? outlinePosition : (OutlinePosition)cinfo.outlinePosition;
 				var xMin = ci.uv.xMin;	// 左
 				var yMin = ci.uv.yMin;	// 下
 				var xMax = ci.uv.xMax;	// 右
@@ -1386,6 +1397,7 @@ public class Word : MonoBehaviour {
 					}
 				}
 				if(outline_position != out_pos){
+					outline_position = out_pos;
 					outline_size = OutlineSize(out_pos);
 				}
 				if(re_vertice || re_uv1 || re_color){
