@@ -75,9 +75,9 @@ namespace XmlLayout {
 			StringBuilder usb = new StringBuilder();
 			for(int i=0; i<val.Length; i++) {
 				char c = val[i];
-				// Nothing is collected after the first unit character. Before it, characters
-				// outside this set, such as spaces or '+', are dropped.
-				if(!unit_flag) {
+				// After the first unit character only unit characters are collected. Before it,
+				// characters outside this set, such as spaces or '+', are dropped.
+				if(!unit_flag || "mpx%".IndexOf(c) >= 0) {
 					switch(c) {
 					case '0':
 					case '1':
@@ -109,7 +109,7 @@ namespace XmlLayout {
 			// A leading E is rejected; only uppercase E is kept as an exponent.
 			if(parse_flag && fsb[0]!='E') {
 				try {
-					fval = float.Parse(fsb.ToString());
+					fval = float.Parse(fsb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 				} catch {
 					Debug.Log(val+", "+fsb);
 				}
