@@ -14,7 +14,7 @@ public class ScaleFitMesh : MonoBehaviour {
                 Vector3 pscale = mf.transform.localScale;
                 mh.Scale(pscale);
                 mf.transform.localScale = Vector3.one;
-                foreach(Transform tm in mf.GetComponentsInChildren<Transform>()) {
+                foreach(Transform tm in mf.transform) {
                     if(mf.transform != tm) {
                         Vector3 tpscale = tm.localScale;
                         tpscale.x *= pscale.x;

@@ -37,6 +37,6 @@ public class TintFade : MonoBehaviour {
 			mpb = new MaterialPropertyBlock();
 			mpb.AddColor("_TintColor", nc);
 			rend.SetPropertyBlock(mpb);
-		}, color.a, 0, 1, iTween.EaseType.easeOutQuad);
+		}, color.a, 0, time, iTween.EaseType.easeOutQuad);
 	}
 }
