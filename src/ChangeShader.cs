@@ -37,7 +37,7 @@ public class ChangeShader : MonoBehaviour
 			}
 		}
 		// Runs on both paths and reasserts the shader on the shared material.
-		if (renderer.sharedMaterial.shader != shader) {
+		if (renderer && renderer.sharedMaterial.shader != shader) {
 			renderer.sharedMaterial.shader = shader;	// なぜかうまくシェーダーが変更されない
 		}
 		// One-shot: the component removes itself after applying the shader.

@@ -24,7 +24,7 @@ public class Curtain : MonoBehaviour {
 			Vector3 ver = vers[i];
 			// Splits the width into ten bands and raises every other band by 0.5, which gives the
 			// zigzag edge.
-			if( Mathf.RoundToInt((ver.x+left_pos) / split_width)%2 == 0) {
+			if( Mathf.RoundToInt((ver.x-left_pos) / split_width)%2 == 0) {
 				vers[i].y += 0.5f;
 			}
 			// Halving x comes after the band test, so the bands are chosen from the unscaled

@@ -6,6 +6,7 @@ public class FadeInGUI : MonoBehaviour
 	private Texture2D fadeTexture;
 	private GUIStyle backgroundStyle;
 	private float alpha = 1.0f;
+	private int last_frame = -1;
 
 	void OnGUI()
 	{
@@ -16,8 +17,9 @@ public class FadeInGUI : MonoBehaviour
 		}
 
 		// Alpha drops from 1 at 0.4 per second, so the fade lasts 2.5 s before the component
-		// destroys itself.
-		alpha -= Time.deltaTime * 0.4f;
+		// destroys itself. OnGUI runs several times a frame; only the first call steps it.
+		if (last_frame != Time.frameCount) alpha -= Time.deltaTime * 0.4f;
+		last_frame = Time.frameCount;
 		alpha = Mathf.Clamp01(alpha);
 
 		if (alpha != 0.0f) {
@@ -29,6 +31,7 @@ public class FadeInGUI : MonoBehaviour
 			GUI.depth = -1000;
 			GUI.Label(new Rect(0, 0, Screen.width, Screen.height), fadeTexture, backgroundStyle);
 		} else {
+			Destroy(fadeTexture);
 			Destroy(this);
 		}
 	}

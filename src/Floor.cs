@@ -121,5 +121,9 @@ public class Floor : MonoBehaviour {
 		visible_flag = false;
 	}
 
+	void OnDestroy() {
+		if(render_texture) render_texture.Release();
+	}
+
 
 }

@@ -49,6 +49,6 @@ public class FrameRate : MonoBehaviour
 		TextMesh tm = GetComponent<TextMesh>();
 		string text = "rf:" + Mathf.RoundToInt(realFixedFrameRate) + "\tf:" + Mathf.RoundToInt(fixedFrameRate) + "\tau:" + Mathf.RoundToInt(avgFrameRate) + "\tu:" + Mathf.RoundToInt(frameRate);
 		tm.text = text;
-		renderer.sortingOrder = ushort.MaxValue;	// 最大空プライオリティで表示
+		renderer.sortingOrder = short.MaxValue;	// 最大空プライオリティで表示
 	}
 }

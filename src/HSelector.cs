@@ -206,9 +206,10 @@ public class HSelector : Selector {
 		
 		center_mode = inner_height < pa.colliderSize.y;
 		
+		// Every row is re-stacked at once, so one scroll-mode result shows the border.
 		if(!center_mode) {
 			++center_cnt;
-			if(3 <= center_cnt) {
+			if(1 <= center_cnt) {
 				ShowScrollBorder();
 			}
 		}

@@ -119,8 +119,9 @@ public class MeshAlpha : MonoBehaviour {
 				if(remaining_time==0) {
 					alpha = vend;
 				} else {
-					// Linear step: the remaining gap is covered evenly over the remaining time.
-					alpha += (vend - alpha) / remaining_time * dt;
+					// Linear step: the remaining gap is covered evenly over the remaining time, and a
+					// frame longer than that time stops on the target.
+					alpha += (vend - alpha) * Mathf.Min(1f, dt / remaining_time);
 				}
 				cs[ii].a = alpha;
 			}
