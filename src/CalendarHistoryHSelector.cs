@@ -40,11 +40,10 @@ public class CalendarHistoryHSelector : HSelector {
     StepDirector.Instance.category = null;
     StepDirector.Instance.subcategory = null;
 
-    List<ResultSpreadP> resultspreads = results;
     int i = 0;
 
 		List<ResourceHash> list = new List<ResourceHash>();
-    foreach( ResultSpreadP result in resultspreads ) {
+    foreach( ResultSpreadP result in results ) {
 			ResourceHash addrow = new ResourceHash();
 			// idx is the position in results and is what the touch handlers use to find the row.
 			addrow["idx"] = "" + i;

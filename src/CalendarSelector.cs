@@ -39,10 +39,8 @@ public class CalendarSelector : HorizontalMenus {
 	void Start() {
     MenuUI.Instance.downMode = true;
 
-    ResultListP instance = ResultListP.Instance;
-
     int set = 0;
-    panel_length = instance.YearMonthRange( out min_year, out min_month, out max_year, out max_month );
+    panel_length = ResultListP.Instance.YearMonthRange( out min_year, out min_month, out max_year, out max_month );
     // Makes panel_length + 1 pages, oldest first; i = 0 is the latest month.
     for( int i = -panel_length; i <= 0; i++ ) {
       int total_month = max_year*12 + max_month;

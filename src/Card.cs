@@ -92,8 +92,7 @@ public partial class Card : MonoBehaviour {
 		}
 		mh.mesh.uv=muvs;
 		non_blank_uvs=muvs;
-		Vector3 lsize=new Vector3(wh_pers[state.kind],1,1)*HEIGHT_SCALE;
-		Vector3 col_size=lsize;
+		Vector3 col_size=new Vector3(wh_pers[state.kind],1,1)*HEIGHT_SCALE;
 		col_size.z=COL_THICKNESS;
 		
 		((BoxCollider)collider).size=col_size;
@@ -237,9 +236,9 @@ public partial class Card : MonoBehaviour {
 		// the second suit's no 3 maps to 25.
 		Rect[] rs=cache_rects[kind];
 		int idx=0;
-		foreach(CardState.Suit j in CardState.GetSuitsEnumerator()){
-			if(suits!=j){
-				idx+=CardState.GetSuitsNum(j);
+		foreach(CardState.Suit suit in CardState.GetSuitsEnumerator()){
+			if(suits!=suit){
+				idx+=CardState.GetSuitsNum(suit);
 			}else{
 				idx+=no;
 				break;
@@ -264,8 +263,8 @@ public partial class Card : MonoBehaviour {
 		
 		Texture2D tex=ResourceTexture.Load("CardSets",ckind.ToString());
 		int cards=0;
-		foreach(CardState.Suit j in CardState.GetSuitsEnumerator()){
-			cards+=CardState.GetSuitsNum(j);
+		foreach(CardState.Suit suit in CardState.GetSuitsEnumerator()){
+			cards+=CardState.GetSuitsNum(suit);
 		}
 		// The extra slot holds the card back.
 		cards++;
@@ -278,8 +277,7 @@ public partial class Card : MonoBehaviour {
 		for(int i=0;i<cards;i++){
 			// The grid is 16x8 cells filled left to right, with row 0 at the top of the texture.
 			// i=17 gives col 1, row 1, which is rect (0.0625, 0.75, 0.0625, 0.125).
-			Rect r=new Rect(((float)col)/maxCols,1.0f-((float)row+1)/maxRows,1.0f/maxCols,1.0f/maxRows);
-			rs[i]=r;
+			rs[i]=new Rect(((float)col)/maxCols,1.0f-((float)row+1)/maxRows,1.0f/maxCols,1.0f/maxRows);
 			col++;
 			if(maxCols<=col){
 				col=0;
@@ -301,9 +299,9 @@ public partial class Card : MonoBehaviour {
 			return mat;
 		}
 		List<Texture2D> texs=new List<Texture2D>();
-		foreach(CardState.Suit j in CardState.GetSuitsEnumerator()){
-			for(int i=0,m=CardState.GetSuitsNum(j);i<m;i++){
-				Texture2D tex=GetFrontTexture(ckind,j,i);
+		foreach(CardState.Suit suit in CardState.GetSuitsEnumerator()){
+			for(int i=0,m=CardState.GetSuitsNum(suit);i<m;i++){
+				Texture2D tex=GetFrontTexture(ckind,suit,i);
 				if(tex!=null){
 					texs.Add(tex);
 				}
@@ -326,7 +324,6 @@ public partial class Card : MonoBehaviour {
 	{
 		// There is no separator between suit and number in the resource name.
 		string fname=ckind+"_"+csuit+no;
-		Texture2D tex=(Texture2D)Resources.Load("Cards/"+fname);
-		return tex;
+		return (Texture2D)Resources.Load("Cards/"+fname);
 	}
 }

@@ -12,9 +12,9 @@ public class CardCalendar : MonoBehaviour {
     public bool visible {
         get { return _visible; }
         set {
-            bool vv = _visible;
+            bool old = _visible;
             _visible = value;
-            if (vv != _visible) {
+            if (old != _visible) {
                 renderer.enabled = _visible;
             }
         }

@@ -68,7 +68,7 @@ public class CardShadow : MonoBehaviour {
 						Quaternion qut = Quaternion.Euler(card.eulerAngles);
 
 						Vector3 center_pos = card.position;
-						float right_radius = light_pos.y;
+						float light_height = light_pos.y;
 
 						for(int ii = 0; ii < vecs.Length; ++ii) {
 							// メッシュ頂点を回転させて、頂点座標を作る
@@ -91,7 +91,7 @@ public class CardShadow : MonoBehaviour {
 
 							// Squared falloff. Vertex y 10 under light y 20 gives 0.5, squared
 							// 0.25, so alpha is 0.125 times delete_alpha_per.
-							float opacity_per = (light_pos.y - pos.y) / right_radius;
+							float opacity_per = (light_pos.y - pos.y) / light_height;
 							opacity_per *= opacity_per;
 							c.a = opacity_per * 0.5f * delete_alpha_per;
 							colors[ii] = c;

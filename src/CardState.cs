@@ -45,15 +45,15 @@ public class CardState {
 	}
 
     public static IEnumerable<Suit> GetSuitsEnumerator() {
-        foreach (var csuits in Enum.GetValues(typeof(CardState.Suit))) {
+        foreach (var csuits in Enum.GetValues(typeof(Suit))) {
             yield return (Suit)csuits;
         }
     }
 
     public static IEnumerable<Suit> GetMinerEnumerator() {
-        foreach (var csuits in Enum.GetValues(typeof(CardState.Suit))) {
+        foreach (var csuits in Enum.GetValues(typeof(Suit))) {
             Suit csuit = (Suit)csuits;
-            if (csuit != CardState.Suit.Majer) {
+            if (csuit != Suit.Majer) {
                 yield return csuit;
             }
         }
@@ -80,7 +80,7 @@ public class CardState {
         // Bits 0-6 hold kind, 7-9 suit, 10-14 no and 15 reverse. For example, Waite, Cup, no 3,
         // reversed packs to 32768 + 3072 + 384 = 36224. no must stay within 0 to 31 or it spills
         // into the reverse bit.
-        int packed = ((cs.reverse ? 1 : 0) << 15) + (cs.no << 10) + (int)((int)cs.suit << 7) + (int)cs.kind;
+        int packed = ((cs.reverse ? 1 : 0) << 15) + (cs.no << 10) + ((int)cs.suit << 7) + (int)cs.kind;
         return (ushort)packed;
     }
 

@@ -63,10 +63,10 @@ public class CheckTime
 
 	public static void Log()
 	{
-		foreach (var i in cnts.Keys) {
+		foreach (var key in cnts.Keys) {
 			// Mean per call. For example, 0.3 s over 3 calls gives 0.1.
-			float avg = sums[i] / cnts[i];
-			Debug.Log(i + " = avg:" + avg + ", sum:" + sums[i] + ", cnt:" + cnts[i] + ", last:" + GetLast(i));
+			float avg = sums[key] / cnts[key];
+			Debug.Log(key + " = avg:" + avg + ", sum:" + sums[key] + ", cnt:" + cnts[key] + ", last:" + GetLast(key));
 		}
 	}
 }
