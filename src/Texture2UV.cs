@@ -53,9 +53,9 @@ public class Texture2UV : MonoBehaviour {
     }
 
     void ChangeUV(Vector2 tiling, Vector2 offset) {
-        int num = uvs.Length;
-        Vector2 [] new_uvs = new Vector2 [ num ];
-        for(int i=0 ; i<num ; i++) {
+        int count = uvs.Length;
+        Vector2 [] new_uvs = new Vector2 [ count ];
+        for(int i=0 ; i<count ; i++) {
             new_uvs[i].x = (uvs[i].x * tiling.x + (offset.x - renderer.sharedMaterial.mainTextureOffset.x)) / renderer.sharedMaterial.mainTextureScale.x;
             new_uvs[i].y = (uvs[i].y * tiling.y + (offset.y - renderer.sharedMaterial.mainTextureOffset.y)) / renderer.sharedMaterial.mainTextureScale.y;
         }

@@ -66,7 +66,7 @@ public class TextureCollider {
             }
         }
 		
-        BarbarVectors(vv);
+        RemoveCollinearPoints(vv);
 
 
         vv.RemoveAt(vv.Count-1);
@@ -131,7 +131,7 @@ public class TextureCollider {
                 rvv.Add (vv[k]);
             }
             vv = rvv;
-            BarbarVectors(vv);
+            RemoveCollinearPoints(vv);
         }
 
         Vector2 [] rets = new Vector2[vv.Count];
@@ -144,7 +144,7 @@ public class TextureCollider {
         return rets;
 	}
 
-    private static void BarbarVectors(List<Vector2> poses) {
+    private static void RemoveCollinearPoints(List<Vector2> poses) {
         for(int i=2 ; i<poses.Count ; i++) {
             Vector2 v1 = (poses[i] - poses[i-1]);
             Vector2 v2 = (poses[i-1] - poses[i-2]);

@@ -79,19 +79,16 @@ public class UIString
 
 	public static bool SaveHash(string key, string hash, string dir)
 	{
-		bool result = SavePath.Serialize(key, hash, dir);
-		return result;
+		return SavePath.Serialize(key, hash, dir);
 	}
 
 	public static string LoadHash(string key)
 	{
-		string hash = LoadHash(key, "uistring");
-		return hash;
+		return LoadHash(key, "uistring");
 	}
 
 	public static string LoadHash(string key, string dir)
 	{
-		string hash = (string) SavePath.DeSerialize(key, dir);
-		return hash;
+		return (string) SavePath.DeSerialize(key, dir);
 	}
 }

@@ -236,25 +236,25 @@ public class Word : MonoBehaviour {
 			public short outlinePosition = -1;
 
 			public CharInfo CopyProperty(){
-				var k = new CharInfo ();
-				k.color = this.color;
-				k.outlineColor = this.outlineColor;
+				var copy = new CharInfo ();
+				copy.color = this.color;
+				copy.outlineColor = this.outlineColor;
 				if(this.height){
-					k.height = this.height.Copy();
+					copy.height = this.height.Copy();
 				}
 				if(this.size){
-					k.size = this.size.Copy();
+					copy.size = this.size.Copy();
 				}
-				k.bold = this.bold;
-				k.italic = this.italic;
+				copy.bold = this.bold;
+				copy.italic = this.italic;
 				if(this.outlineWidth){
-					k.outlineWidth = this.outlineWidth.Copy();
+					copy.outlineWidth = this.outlineWidth.Copy();
 				}
-				k.outlinePosition = this.outlinePosition;
+				copy.outlinePosition = this.outlinePosition;
 				// This is shared by reference. The parser always assigns a new object for
 				// linespace, so sharing never carries a change back to the parent.
-				k.lineSpace = this.lineSpace;
-				return k;
+				copy.lineSpace = this.lineSpace;
+				return copy;
 			}
 		}
 
@@ -395,19 +395,19 @@ public class Word : MonoBehaviour {
 							// 0.25. With no enclosing value, 50% becomes a fraction of 0.5 of the
 							// component's own setting.
 							if(m.Groups["unit"].Value == "%"){
-								var skod = false;
+								var has_enclosing = false;
 								var _ow = cinfo.outlineWidth;
 								if(_ow != null){
 									if(_ow.unit == XmlLayout.StyleValue.Unit.Per){
 										outline_width.fval = _ow.fval * outline_width.fval/100.0f;
 										outline_width.unit = _ow.unit;
-										skod = true;
+										has_enclosing = true;
 									}else{
 										outline_width.fval = _ow.fval * outline_width.fval/100.0f;
-										skod = true;
+										has_enclosing = true;
 									}
 								}
-								if(skod == false){
+								if(has_enclosing == false){
 									outline_width.fval /= 100.0f;
 									outline_width.unit = XmlLayout.StyleValue.Unit.Per;
 								}
@@ -429,19 +429,19 @@ public class Word : MonoBehaviour {
 							if(!float.TryParse(m.Groups["val"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out sval)) goto default;
 							size.fval = sval;
 							if(m.Groups["unit"].Value == "%"){
-								var skod = false;
+								var has_enclosing = false;
 								var _size = cinfo.size;
 								if(_size != null){
 									if(_size.unit == XmlLayout.StyleValue.Unit.Per){
 										size.fval = _size.fval * size.fval/100.0f;
 										size.unit = _size.unit;
-										skod = true;
+										has_enclosing = true;
 									}else{
 										size.fval = _size.fval * size.fval/100.0f;
-										skod = true;
+										has_enclosing = true;
 									}
 								}
-								if(skod == false){
+								if(has_enclosing == false){
 									size.fval /= 100.0f;
 									size.unit = XmlLayout.StyleValue.Unit.Per;
 								}
@@ -457,19 +457,19 @@ public class Word : MonoBehaviour {
 							if(!float.TryParse(m.Groups["val"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out hval)) goto default;
 							height.fval = hval;
 							if(m.Groups["unit"].Value == "%"){
-								var skod = false;
+								var has_enclosing = false;
 								var _height = cinfo.height;
 								if(_height != null){
 									if(_height.unit == XmlLayout.StyleValue.Unit.Per){
 										height.fval = _height.fval * height.fval/100.0f;
 										height.unit = _height.unit;
-										skod = true;
+										has_enclosing = true;
 									}else{
 										height.fval = _height.fval * height.fval/100.0f;
-										skod = true;
+										has_enclosing = true;
 									}
 								}
-								if(skod == false){
+								if(has_enclosing == false){
 									height.fval /= 100.0f;
 									height.unit = XmlLayout.StyleValue.Unit.Per;
 								}
@@ -485,19 +485,19 @@ public class Word : MonoBehaviour {
 							if(!float.TryParse(m.Groups["val"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out lval)) goto default;
 							line_space.fval = lval;
 							if(m.Groups["unit"].Value == "%"){
-								var skod = false;
+								var has_enclosing = false;
 								var _line_space = cinfo.lineSpace;
 								if(_line_space != null){
 									if(_line_space.unit == XmlLayout.StyleValue.Unit.Per){
 										line_space.fval = _line_space.fval * line_space.fval/100.0f;
 										line_space.unit = _line_space.unit;
-										skod = true;
+										has_enclosing = true;
 									}else{
 										line_space.fval = _line_space.fval * line_space.fval/100.0f;
-										skod = true;
+										has_enclosing = true;
 									}
 								}
-								if(skod == false){
+								if(has_enclosing == false){
 									line_space.fval /= 100.0f;
 									line_space.unit = XmlLayout.StyleValue.Unit.Per;
 								}
@@ -603,11 +603,11 @@ public class Word : MonoBehaviour {
 				var j = 0;
 				for(var x=0;x<4;x++){
 					foreach(var o in bufs[x]){
-						var k = new TextSize();
-						k.size = o.Key;
-						k.style = (FontStyle)x;
-						k.text = o.Value.ToString();
-						lastTextSizes[j] = k;
+						var text_size = new TextSize();
+						text_size.size = o.Key;
+						text_size.style = (FontStyle)x;
+						text_size.text = o.Value.ToString();
+						lastTextSizes[j] = text_size;
 						j++;
 					}
 				}
@@ -665,7 +665,7 @@ public class Word : MonoBehaviour {
 	public Font font{
 		get{
 			// With no font assigned, the built-in Arial is used.
-			if(!(bool)_font){
+			if(!_font){
 				return (Font)Resources.GetBuiltinResource (typeof(Font), "Arial.ttf");
 			}
 			return _font;
@@ -937,8 +937,7 @@ public class Word : MonoBehaviour {
 			return _text;
 		}
 		set{
-			var changed = _text != value;
-			if(changed){
+			if(_text != value){
 				_text = value;
 				cinfos = new CharacterInfos(text, richText);
 				RequestCharactersInTexture();
@@ -965,7 +964,7 @@ public class Word : MonoBehaviour {
 	}
 
 	void RequestCharactersInTexture(){
-		if(cinfos == null || !(bool)font){
+		if(cinfos == null || !font){
 			return;
 		}
 		if(!Application.isPlaying){
@@ -990,8 +989,7 @@ public class Word : MonoBehaviour {
 		}
 		RequestCharactersInTexture ();
 		// A rebuilt atlas moves glyph rectangles, so only the UVs need rewriting.
-		var flag = RedrawFlag.Uv1;
-		ReDraw (flag);
+		ReDraw (RedrawFlag.Uv1);
 	}
 
 
@@ -1197,7 +1195,7 @@ public class Word : MonoBehaviour {
 				outline_color = (Color32)cinfo.outlineColor;
 			}
 			outline_color.a = (byte)(outline_color.a*opacity);
-			var outline_width = (float)this.outlineWidth;
+			var outline_width = this.outlineWidth;
 			if(cinfo.outlineWidth){
 				outline_width = cinfo.outlineWidth.Get(outline_width);
 			}
@@ -1211,11 +1209,11 @@ public class Word : MonoBehaviour {
 			}
 			line_height = this.height;
 			if(cinfo.height){
-				line_height = (float)cinfo.height.Get(line_height);
+				line_height = cinfo.height.Get(line_height);
 			}
 			// Converts font pixels to world units. Height 1 at size 20 gives 0.05 per pixel.
 			var line_height_per = line_height/all_fsize;
-			lspacing = (float)this.lineSpace;
+			lspacing = this.lineSpace;
 			if(cinfo.lineSpace){
 				lspacing = cinfo.lineSpace.Get(lspacing);
 			}
@@ -1265,9 +1263,8 @@ public class Word : MonoBehaviour {
 					if(is_pun){
 						wordwrap = false;
 					}
-					var crlf_next2 = crlf_next;
 					var x = ci.width*line_height_per;
-					if(crlf_next2 && cinfos.IsSpace(char_count)){
+					if(crlf_next && cinfos.IsSpace(char_count)){
 						x = 0.0f;
 					}else{
 						crlf_next = false;

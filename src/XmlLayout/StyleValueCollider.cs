@@ -51,7 +51,7 @@ namespace XmlLayout {
 		}
 		
 		public static implicit operator string(StyleValueCollider sval) {
-			return (bool)sval? sval.ToString() : null;
+			return sval? sval.ToString() : null;
 		}
 		
 		public static implicit operator StyleValueCollider(string val) {
