@@ -33,9 +33,9 @@ public class Data {
             // Crystals are loaded lazily from their own "Crystal" save and are not part of
             // SerializableData.
             if (!crystal_loaded) {
-                object num = SavePath.DeSerialize("Crystal");
-                if (num != null) {
-                    _crystal_num = (int)num;
+                object saved = SavePath.DeSerialize("Crystal");
+                if (saved != null) {
+                    _crystal_num = (int)saved;
                 }
                 crystal_loaded = true;
             }

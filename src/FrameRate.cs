@@ -23,9 +23,9 @@ public class FrameRate : MonoBehaviour
 			if (fixedcnt == 0) {
 				fixedstarttime = Time.realtimeSinceStartup;
 			}
-			float diff = Time.realtimeSinceStartup;
-			if (diff - fixedstarttime > 0) {
-				realFixedFrameRate = (fixedcnt * 1) / (diff - fixedstarttime);
+			float now = Time.realtimeSinceStartup;
+			if (now - fixedstarttime > 0) {
+				realFixedFrameRate = (fixedcnt * 1) / (now - fixedstarttime);
 			}
 			fixedcnt++;
 			if (fixedcnt >= 60) {
@@ -47,8 +47,7 @@ public class FrameRate : MonoBehaviour
 
 		// Needs a TextMesh on the same object.
 		TextMesh tm = GetComponent<TextMesh>();
-		string text = "rf:" + Mathf.RoundToInt(realFixedFrameRate) + "\tf:" + Mathf.RoundToInt(fixedFrameRate) + "\tau:" + Mathf.RoundToInt(avgFrameRate) + "\tu:" + Mathf.RoundToInt(frameRate);
-		tm.text = text;
+		tm.text = "rf:" + Mathf.RoundToInt(realFixedFrameRate) + "\tf:" + Mathf.RoundToInt(fixedFrameRate) + "\tau:" + Mathf.RoundToInt(avgFrameRate) + "\tu:" + Mathf.RoundToInt(frameRate);
 		renderer.sortingOrder = short.MaxValue;	// 最大空プライオリティで表示
 	}
 }

@@ -402,7 +402,7 @@ public partial class GLog : MonoBehaviour
 			if (!timeout_flag) {
 				if (www.isDone) {
 					foreach (KeyValuePair<string, string> kvp in www.responseHeaders) {
-						string rstatus = kvp.Value as string;
+						string rstatus = kvp.Value;
 						Regex reg = new Regex("^HTTP/[\\d\\.]+ ([\\d]+)");
 						Match m = reg.Match(rstatus);
 						if (m.Success) {
@@ -427,10 +427,10 @@ public partial class GLog : MonoBehaviour
 					foreach (KeyValuePair<string, string> kvp in www.responseHeaders) {
 						if (string.IsNullOrEmpty (kvp.Key))
 							continue;
-						string rstatus = kvp.Key.ToLower ();
-						if (rstatus == "content-encoding" && kvp.Value.ToLower () == "gzip") {
+						string header_name = kvp.Key.ToLower ();
+						if (header_name == "content-encoding" && kvp.Value.ToLower () == "gzip") {
 							compress = "gzip";
-						} else if (rstatus == "content-type" && kvp.Value.ToLower () == "application/glog-encrypted") {
+						} else if (header_name == "content-type" && kvp.Value.ToLower () == "application/glog-encrypted") {
 							encrypt = true;
 						}
 					}

@@ -30,9 +30,7 @@ public class HelpHSelector : HSelector {
 	protected override List<ResourceHash> GetResourceHashes() {
 		ResourceStrings rs = StepDirector.LoadResourceStrings("helps");
 		
-		List<ResourceHash> arr = rs;
-		
-		return arr;
+		return rs;
 	}
 	
 	public override void OnTouch(HMenu menu) {

@@ -8,8 +8,7 @@ public class InformationHSelector : HSelector {
 		List<string> informations = ServerData.GetInformations();
 		
 		// An empty list still builds an empty menu behind the back dialog.
-		bool non_flag = informations.Count == 0;
-		if(non_flag) {
+		if(informations.Count == 0) {
 			Dialog dlg = StepDirector.Instance.AddDialog();
 			dlg.text = UIString.Get("non-information");
 			dlg.OnSubmit(

@@ -21,9 +21,9 @@ public class LoadingAnim : MonoBehaviour {
 		Vector2 offset = renderer.material.mainTextureOffset;
 		// Frames sit side by side in the texture. With scale.x 0.125 there are 8, and the whole
 		// strip plays once per second.
-		int num = Mathf.RoundToInt(1f / scale.x);
-		int ii = (int)(t*num) % num;
-		offset.x = scale.x * ii;
+		int frames = Mathf.RoundToInt(1f / scale.x);
+		int frame = (int)(t*frames) % frames;
+		offset.x = scale.x * frame;
 		renderer.material.mainTextureOffset = offset;
 		
 		Renderer pr = transform.parent.GetComponentInChildren<Renderer>();

@@ -89,15 +89,15 @@ public class Parser
 	/// </summary>
 	public float Calc(Stack<Parser.StackVal> vals)
 	{
-		Parser.StackVal[] array = vals.ToArray();
-		if (array.Length == 0)
+		Parser.StackVal[] entries = vals.ToArray();
+		if (entries.Length == 0)
 		{
 			return 1f;
 		}
 		Stack<float> stack = new Stack<float>();
-		for (int i = array.Length - 1; 0 <= i; i--)
+		for (int i = entries.Length - 1; 0 <= i; i--)
 		{
-			Parser.StackVal val = array[i];
+			Parser.StackVal val = entries[i];
 			if (val.prop != null)
 			{
 				stack.Push(val.prop());

@@ -41,11 +41,11 @@ public class ParticleWord : MonoBehaviour {
 	}
 	
 	void LateUpdate () {
-		bool b = Draw();
+		bool finished = Draw();
 		timer += Time.deltaTime;
 		if(fade_flag) fade_timer += Time.deltaTime;
 
-		if(b) {
+		if(finished) {
 			word.meshChange -= MeshChange;
 
 			if(fade_flag) if(word) word.opacity = 0;

@@ -79,8 +79,7 @@ public class ResultListP {
     {
         // The id is read as ticks from DateTime.MinValue, then shifted by the local UTC offset to
         // give local time.
-        System.DateTime date = System.DateTime.MinValue + new TimeSpan(id) + (System.DateTime.Now - System.DateTime.UtcNow);
-        return date;
+        return System.DateTime.MinValue + new TimeSpan(id) + (System.DateTime.Now - System.DateTime.UtcNow);
     }
 
     public List<long> GetList(int year,int month){
@@ -139,8 +138,7 @@ public class ResultSpreadP : ResultSpread
 {
     public string text;
     public static ResultSpreadP Load (long id){
-        ResultSpreadP data = (ResultSpreadP) SavePath.DeSerialize(id+"",ResultListP.PATH);
-        return data;
+        return (ResultSpreadP) SavePath.DeSerialize(id+"",ResultListP.PATH);
     }
 
     public bool Save(){

@@ -371,8 +371,7 @@ public class ResourceHash : Dictionary<string,string>
 
     /// ResourcesStringsから取得したValueを指定区切りで切り出し返す
     public string[] Array(string key) {
-        string [] ar = this[key].Split(',');
-        return ar;
+        return this[key].Split(',');
     }
 
     /// ResourceStringsから取得したValueは:と,で区切られたペア配列になる

@@ -11,11 +11,11 @@ public class ResultList : List<ResultSpread>{
     get{
       if(loaded_list != null)
         return loaded_list;
-      object obj = SavePath.DeSerialize("result_list");
-      if(obj == null)
+      object saved = SavePath.DeSerialize("result_list");
+      if(saved == null)
         loaded_list = new ResultList();
       else
-        loaded_list = (ResultList)obj;
+        loaded_list = (ResultList)saved;
       return loaded_list;
     }
   }

@@ -23,8 +23,7 @@ public class ResultSpread{
   }
   public DateTime localDatetime{
     get{
-      DateTime ldt = utc + (DateTime.Now - DateTime.UtcNow);
-      return ldt;
+      return utc + (DateTime.Now - DateTime.UtcNow);
     }
   }
   public Category category{

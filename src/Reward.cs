@@ -39,7 +39,7 @@ public class Reward : MonoBehaviour {
         }
     }
 
-    Reward.RewardPoints reward_points = null;
+    RewardPoints reward_points = null;
     Dictionary<string,bool> preliminarys = new Dictionary<string,bool>();
     private ResourceStrings rewards_resource_datas = null;
     bool checking_reward = false;
@@ -51,12 +51,12 @@ public class Reward : MonoBehaviour {
         /// <summary>
         /// Restores the saved state, or starts empty when nothing is saved.
         /// </summary>
-        public static Reward.RewardPoints Create(){
+        public static RewardPoints Create(){
             object output = SavePath.DeSerialize("reward");
             if (output != null){
-                return (Reward.RewardPoints)output;
+                return (RewardPoints)output;
             }
-            return new Reward.RewardPoints();
+            return new RewardPoints();
         }
 
         public void Save(){
@@ -226,7 +226,7 @@ public class Reward : MonoBehaviour {
             me = this;
         }
 
-        reward_points = Reward.RewardPoints.Create();
+        reward_points = RewardPoints.Create();
         string fragment = null;
         // The Uri's path, rewards.txt, is the key of the cached server file.
         object output = ServerData.TermFile(new Uri("serverdata:rewards.txt") , ref fragment);
@@ -257,8 +257,7 @@ public class Reward : MonoBehaviour {
     }
 
     public bool CanVisibleRwd(string site){
-        string key = null;
-		key = "visible_android";
+        string key = "visible_android";
 
 		bool flag = false;
 		// A site marked true here is hidden whatever the table says.
@@ -385,7 +384,6 @@ public class Reward : MonoBehaviour {
             }
 
             bool finish_alert = false;
-            finish_alert = false;
             int add_crystal = 0;
             for (int crystal = reward_points.Dequeue(); crystal != 0; crystal = reward_points.Dequeue()){
                 Messages.Message.CalcPresent("reward", 0, crystal, 0, 0);
