@@ -23,7 +23,7 @@ public class Category {
 	public Texture2D image {
 		get {
 			if (!_image) {
-				object texture_bytes = SavePath.DeSerialize("symbol" + id + ".png", "serverterms");
+				object texture_bytes = SavePath.DeSerialize("symbol" + id + ".png", ServerData.SERVER_TERMS_PATH);
 				if (texture_bytes != null) {
 					_image = ServerData.Bytes2Texture((byte[])texture_bytes);
 				}

@@ -22,7 +22,7 @@ public class Loading : MonoBehaviour {
 			switch(ServerData.term_values.state) {
 			case GLog.Values.State.Loaded:
 			case GLog.Values.State.Error:
-				string lang = (string)SavePath.DeSerialize("language.txt", "serverterms");
+				string lang = (string)SavePath.DeSerialize("language.txt", ServerData.SERVER_TERMS_PATH);
 				if(lang != null) {
 					ResourceStrings.SetLanguageResourceStrings(ResourceStrings.Parse(lang));
 				}

@@ -8,7 +8,7 @@ public class Messages : List<Messages.Message>
 	{
 		// Messages are rebuilt from the saved file. If the file is missing, the list stays empty
 		// and Data.accept_messages is left as it was.
-		string content = (string)SavePath.DeSerialize ("messages.txt", "serverterms");
+		string content = (string)SavePath.DeSerialize ("messages.txt", ServerData.SERVER_TERMS_PATH);
 		if (content != null) {
 			List<int> no_list = new List<int>();
 			Clear ();

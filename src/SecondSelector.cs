@@ -232,8 +232,8 @@ public class SecondSelector : HorizontalMenus
     public override void Draw(float x){
         if(ended || nexted) return;
 
-        var a = GetComponent<PanelAssistant>();
-        if(!a) return;
+        var pa = GetComponent<PanelAssistant>();
+        if(!pa) return;
 
         if(this.panels.Count == 0){
             return;

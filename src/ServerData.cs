@@ -38,8 +38,7 @@ public class ServerData
 		{
 			// Escaped the same way as the src names saved in Load, so lookups find them.
 			file = Uri.EscapeDataString(file);
-			object result = SavePath.DeSerialize(file, "Imgs");
-			return result;
+			return SavePath.DeSerialize(file, SERVER_IMG_PATH);
 		}
 
 		public GLog.Values Load(ServerData.IndividualFiles.LoadedFunc func)
@@ -53,11 +52,7 @@ public class ServerData
 				}
 				return null;
 			}
-			this.values = GLog.Values.Hash(new object[]
-			{
-				"files",
-				this
-			});
+			this.values = GLog.Values.Hash("files", this);
 			this.values.path = "file.xml";
 			this.values.Send(delegate(XmlDocument doc)
 			{
@@ -74,18 +69,18 @@ public class ServerData
 					foreach (XmlElement xmlElement in doc.GetElementsByTagName("file"))
 					{
 						string innerText = xmlElement.InnerText;
-						string attribute = xmlElement.GetAttribute("src");
-						attribute = Uri.EscapeDataString(attribute);
-						string attribute2 = xmlElement.GetAttribute("type");
+						string src = xmlElement.GetAttribute("src");
+						src = Uri.EscapeDataString(src);
+						string type = xmlElement.GetAttribute("type");
 						// base64 entries are stored as bytes, all others as text.
-						if (attribute2 == "base64")
+						if (type == "base64")
 						{
 							byte[] bufs = Convert.FromBase64String(innerText);
-							SavePath.Serialize(attribute, bufs, "Imgs");
+							SavePath.Serialize(src, bufs, SERVER_IMG_PATH);
 						}
 						else
 						{
-							SavePath.Serialize(attribute, innerText, "Imgs");
+							SavePath.Serialize(src, innerText, SERVER_IMG_PATH);
 						}
 					}
 					if (func != null)
@@ -129,7 +124,7 @@ public class ServerData
 	public static void Reset()
 	{
 		// Clearing the cache also removes last_modified, so the next LoadTerm asks without it.
-		SavePath.Clear("serverterms");
+		SavePath.Clear(SERVER_TERMS_PATH);
 		ServerData.term_values = null;
 		ServerData.term_resource_datas = null;
 	}
@@ -138,16 +133,16 @@ public class ServerData
 	{
 		// last_modified and last_version are sent when known, so the request tells the server what
 		// the cache already holds.
-		GLog.Values values = GLog.Values.Hash(new object[0]);
-		object obj = SavePath.DeSerialize("last_modified", "serverterms");
-		if (obj != null)
+		GLog.Values values = GLog.Values.Hash();
+		object saved = SavePath.DeSerialize("last_modified", SERVER_TERMS_PATH);
+		if (saved != null)
 		{
-			values.Add("last_modified", obj);
+			values.Add("last_modified", saved);
 		}
-		obj = SavePath.DeSerialize("last_version", "serverterms");
-		if (obj != null)
+		saved = SavePath.DeSerialize("last_version", SERVER_TERMS_PATH);
+		if (saved != null)
 		{
-			values.Add("last_version", obj);
+			values.Add("last_version", saved);
 		}
 		values.path = "term.xml";
 		values.Send(new GLog.Values.Callback(ServerData.term_loaded));
@@ -160,8 +155,8 @@ public class ServerData
 		{
 			return;
 		}
-		DateTime dateTime = DateTime.Parse("2000/01/01");
-		bool flag = false;
+		DateTime last_modified = DateTime.Parse("2000/01/01");
+		bool written = false;
 		foreach (XmlElement xmlElement in doc.GetElementsByTagName("file"))
 		{
 			string src = xmlElement.GetAttribute("src");
@@ -172,37 +167,37 @@ public class ServerData
 				continue;
 			}
 			string innerText = xmlElement.InnerText;
-			string attribute = xmlElement.GetAttribute("type");
-			if (attribute == "base64")
+			string type = xmlElement.GetAttribute("type");
+			if (type == "base64")
 			{
 				byte[] bufs = Convert.FromBase64String(innerText);
-				SavePath.Serialize(src, bufs, "serverterms");
+				SavePath.Serialize(src, bufs, SERVER_TERMS_PATH);
 			}
 			else
 			{
-				SavePath.Serialize(src, innerText, "serverterms");
+				SavePath.Serialize(src, innerText, SERVER_TERMS_PATH);
 			}
-			string attribute2 = xmlElement.GetAttribute("utc");
-			DateTime dateTime2 = DateTime.Parse(attribute2);
+			string utc = xmlElement.GetAttribute("utc");
+			DateTime file_time = DateTime.Parse(utc);
 			// Keeps the newest utc among the accepted files as last_modified.
-			if (dateTime.Ticks < dateTime2.Ticks)
+			if (last_modified.Ticks < file_time.Ticks)
 			{
-				dateTime = dateTime2;
+				last_modified = file_time;
 			}
-			flag = true;
+			written = true;
 		}
 		// The markers are only updated when at least one file was written.
-		if (flag)
+		if (written)
 		{
-			SavePath.Serialize("last_modified", dateTime, "serverterms");
-			SavePath.Serialize("last_version", MobileBundleVersion.GetAppVersion(), "serverterms");
+			SavePath.Serialize("last_modified", last_modified, SERVER_TERMS_PATH);
+			SavePath.Serialize("last_version", MobileBundleVersion.GetAppVersion(), SERVER_TERMS_PATH);
 		}
 		// Drops and rebuilds the adventure rule cache from the files just saved.
 		ServerData.term_resource_datas = null;
-		string bufs2 = (string)SavePath.DeSerialize("term_adventures.txt", "serverterms");
-		if (bufs2 != null)
+		string adventures = (string)SavePath.DeSerialize("term_adventures.txt", SERVER_TERMS_PATH);
+		if (adventures != null)
 		{
-			ServerData.term_resource_datas = ResourceStrings.Parse(bufs2);
+			ServerData.term_resource_datas = ResourceStrings.Parse(adventures);
 		}
 	}
 
@@ -224,8 +219,8 @@ public class ServerData
 
 	public static List<string> GetInformations()
 	{
-		List<string> list = new List<string>();
-		string bufs = (string)SavePath.DeSerialize("infos.txt", "serverterms");
+		List<string> notes = new List<string>();
+		string bufs = (string)SavePath.DeSerialize("infos.txt", SERVER_TERMS_PATH);
 		if (bufs != null)
 		{
 			ResourceStrings resourceStrings = ResourceStrings.Parse(bufs);
@@ -234,11 +229,11 @@ public class ServerData
 				// Only notes whose calc rule is true right now are listed.
 				if (ServerData.CheckTerm(resourceHash["calc"]))
 				{
-					list.Add(resourceHash["note"]);
+					notes.Add(resourceHash["note"]);
 				}
 			}
 		}
-		return list;
+		return notes;
 	}
 
 	/// <summary>
@@ -250,7 +245,7 @@ public class ServerData
 	{
 		if (ServerData.term_resource_datas == null)
 		{
-			string bufs = (string)SavePath.DeSerialize("term_adventures.txt", "serverterms");
+			string bufs = (string)SavePath.DeSerialize("term_adventures.txt", SERVER_TERMS_PATH);
 			if (bufs != null)
 			{
 				ServerData.term_resource_datas = ResourceStrings.Parse(bufs);
@@ -260,7 +255,7 @@ public class ServerData
 		{
 			return null;
 		}
-		List<ResourceHash> list = new List<ResourceHash>();
+		List<ResourceHash> matches = new List<ResourceHash>();
 		foreach (ResourceHash resourceHash in ServerData.term_resource_datas)
 		{
 			if (resourceHash.Int("group") == group_no)
@@ -274,8 +269,8 @@ public class ServerData
 				}
 				else
 				{
-					int num = resourceHash.Int("category");
-					if (num != category_no && num != 0)
+					int category = resourceHash.Int("category");
+					if (category != category_no && category != 0)
 					{
 						continue;
 					}
@@ -288,30 +283,28 @@ public class ServerData
 					}
 					else
 					{
-						int num2 = resourceHash.Int("adventure");
-						if (num2 != adventure_no && num2 != 0)
+						int adventure = resourceHash.Int("adventure");
+						if (adventure != adventure_no && adventure != 0)
 						{
 							continue;
 						}
 					}
 				}
-				list.Add(resourceHash);
+				matches.Add(resourceHash);
 			}
 		}
-		if (list.Count == 0)
+		if (matches.Count == 0)
 		{
 			return null;
 		}
-		ResourceHash resourceHash2 = ServerData.CalcTerm(list);
-		return resourceHash2;
+		return ServerData.CalcTerm(matches);
 	}
 
 	public static bool CheckTerm(string calc)
 	{
 		ServerParser serverParser = new ServerParser();
 		serverParser.ResetTimeEnd();
-		bool result = serverParser.Check(calc);
-		return result;
+		return serverParser.Check(calc);
 	}
 
 	/// <summary>
@@ -322,53 +315,52 @@ public class ServerData
 	public static ResourceHash CalcTerm(List<ResourceHash> selects)
 	{
 		ServerParser serverParser = new ServerParser();
-		ResourceHash resourceHash = new ResourceHash();
-		foreach (ResourceHash resourceHash2 in selects)
+		ResourceHash merged = new ResourceHash();
+		foreach (ResourceHash rule in selects)
 		{
 			serverParser.ResetTimeEnd();
-			bool flag = serverParser.Check(resourceHash2["calc"]);
-			if (flag)
+			if (serverParser.Check(rule["calc"]))
 			{
-				bool flag2 = false;
+				bool overwrite = false;
 				DateTime t = serverParser.SecondToEnd();
 				if (t == ServerParser.c_dt)
 				{
-					flag2 = true;
+					overwrite = true;
 				}
 				else
 				{
-					string text;
-					if (resourceHash.TryGetValue("TIME_LIMIT", out text))
+					string time_limit;
+					if (merged.TryGetValue("TIME_LIMIT", out time_limit))
 					{
-						if (t < DateTime.Parse(text))
+						if (t < DateTime.Parse(time_limit))
 						{
-							resourceHash["TIME_LIMIT"] = t.ToString();
-							flag2 = true;
+							merged["TIME_LIMIT"] = t.ToString();
+							overwrite = true;
 						}
 					}
 					else
 					{
-						resourceHash["TIME_LIMIT"] = t.ToString();
-						flag2 = true;
+						merged["TIME_LIMIT"] = t.ToString();
+						overwrite = true;
 					}
 				}
-				foreach (KeyValuePair<string, string> keyValuePair in resourceHash2.Hash("vals"))
+				foreach (KeyValuePair<string, string> keyValuePair in rule.Hash("vals"))
 				{
-					if (resourceHash.ContainsKey(keyValuePair.Key))
+					if (merged.ContainsKey(keyValuePair.Key))
 					{
-						if (flag2)
+						if (overwrite)
 						{
-							resourceHash[keyValuePair.Key] = keyValuePair.Value;
+							merged[keyValuePair.Key] = keyValuePair.Value;
 						}
 					}
 					else
 					{
-						resourceHash[keyValuePair.Key] = keyValuePair.Value;
+						merged[keyValuePair.Key] = keyValuePair.Value;
 					}
 				}
 			}
 		}
-		return resourceHash;
+		return merged;
 	}
 
 	/// <summary>
@@ -385,13 +377,13 @@ public class ServerData
 		StringBuilder stringBuilder = new StringBuilder();
 		foreach (KeyValuePair<string, string> keyValuePair in term)
 		{
-			string key;
-			if (ServerData.term_texts.TryGetValue(keyValuePair.Key, out key))
+			string label;
+			if (ServerData.term_texts.TryGetValue(keyValuePair.Key, out label))
 			{
 				if (term[keyValuePair.Key + "_unit"] == "%")
 				{
-					int num = int.Parse(keyValuePair.Value);
-					if (num == 100)
+					int percent = int.Parse(keyValuePair.Value);
+					if (percent == 100)
 					{
 						continue;
 					}
@@ -399,25 +391,25 @@ public class ServerData
 					{
 						stringBuilder.Append(", ");
 					}
-					stringBuilder.Append(key);
+					stringBuilder.Append(label);
 					stringBuilder.Append(":");
-					if (100 < num)
+					if (100 < percent)
 					{
 						stringBuilder.Append("+");
-						stringBuilder.Append(num - 100);
+						stringBuilder.Append(percent - 100);
 						stringBuilder.Append("%");
 					}
 					else
 					{
 						stringBuilder.Append("-");
-						stringBuilder.Append(100 - num);
+						stringBuilder.Append(100 - percent);
 						stringBuilder.Append("%");
 					}
 				}
 				else
 				{
-					int num2 = int.Parse(keyValuePair.Value);
-					if (num2 == 0)
+					int val = int.Parse(keyValuePair.Value);
+					if (val == 0)
 					{
 						continue;
 					}
@@ -425,17 +417,17 @@ public class ServerData
 					{
 						stringBuilder.Append(", ");
 					}
-					stringBuilder.Append(key);
+					stringBuilder.Append(label);
 					stringBuilder.Append(":");
-					if (0 < num2)
+					if (0 < val)
 					{
 						stringBuilder.Append("+");
-						stringBuilder.Append(num2);
+						stringBuilder.Append(val);
 					}
 					else
 					{
 						stringBuilder.Append("-");
-						stringBuilder.Append(-num2);
+						stringBuilder.Append(-val);
 					}
 				}
 			}
@@ -450,20 +442,20 @@ public class ServerData
 			return string.Empty;
 		}
 		// Whole minutes left, truncated: 90 gives 1 hour, 3000 gives 2 days.
-		int num = (int)(DateTime.Parse(term_time) - DateTime.Now).TotalMinutes;
-		if (num < 1)
+		int minutes = (int)(DateTime.Parse(term_time) - DateTime.Now).TotalMinutes;
+		if (minutes < 1)
 		{
 			return "終わりそう";
 		}
-		if (num < 60)
+		if (minutes < 60)
 		{
-			return "あと" + num + "分";
+			return "あと" + minutes + "分";
 		}
-		if (num < 1440)
+		if (minutes < 1440)
 		{
-			return "あと" + num / 60 + "時間";
+			return "あと" + minutes / 60 + "時間";
 		}
-		return "あと" + num / 1440 + "日";
+		return "あと" + minutes / 1440 + "日";
 	}
 
 	public static float CalcTerm(ResourceHash term_vals, string key, float val, float max)
@@ -472,15 +464,15 @@ public class ServerData
 		{
 			return val;
 		}
-		int num = term_vals.Int(key);
+		int term_val = term_vals.Int(key);
 		// A percent value scales max and ignores val: max 200 at 50 gives 101. Other values are
 		// added to val.
 		if (term_vals[key + "_unit"] == "%")
 		{
-			float num2 = (float)num * 0.01f;
-			return (float)((int)((float)max * num2 + 1f));
+			float rate = (float)term_val * 0.01f;
+			return (float)((int)(max * rate + 1f));
 		}
-		return val + (float)num;
+		return val + (float)term_val;
 	}
 
 	public static int CalcTerm(ResourceHash term_vals, string key, int val, int max)
@@ -493,25 +485,22 @@ public class ServerData
 	{
 		// The Uri path is the cache key in serverterms; returns null when not cached.
 		string absolutePath = uri.AbsolutePath;
-		object obj = SavePath.DeSerialize(absolutePath, "serverterms");
-		if (obj == null)
+		object cached = SavePath.DeSerialize(absolutePath, SERVER_TERMS_PATH);
+		if (cached == null)
 		{
 			return null;
 		}
-		string extension = Path.GetExtension(absolutePath);
-		string text = extension.ToLower();
-		switch (text)
+		switch (Path.GetExtension(absolutePath).ToLower())
 		{
 			// Image files are decoded to a texture; other types return the stored object.
 			case ".jpg":
 			case ".jpeg":
 			case ".png":
 			{
-				Texture2D result = ServerData.Bytes2Texture((byte[])obj);
-				return result;
+				return ServerData.Bytes2Texture((byte[])cached);
 			}
 		}
-		return obj;
+		return cached;
 	}
 
 	public static Texture2D Bytes2Texture(byte[] bufs)
@@ -526,8 +515,7 @@ public class ServerData
 	public static object LoadFlag(string filename)
 	{
 		// Flags sit in their own folder, so Reset leaves them and only ResetFlags clears them.
-		object result = SavePath.DeSerialize(filename, "serverflags");
-		return result;
+		return SavePath.DeSerialize(filename, "serverflags");
 	}
 
 	public static bool SaveFlag(string filename, object obj)

@@ -32,8 +32,7 @@ public class ServerParser : Parser
 		this.AddProp("min", new Parser.Func0(this.p_min));
 		this.AddProp("yearday", new Parser.Func0(this.p_yearday));
 		this.AddFunc("time", new Parser.FuncN(this.f_time));
-		string funcname = "daily";
-		this.AddFunc(funcname, new Parser.FuncN(ServerParser.f_dairy));
+		this.AddFunc("daily", new Parser.FuncN(ServerParser.f_daily));
 	}
 
 	private float timespan_2010(DateTime dt)
@@ -43,12 +42,12 @@ public class ServerParser : Parser
 
 	private static int[] float2ints(float[] fvals)
 	{
-		int[] array = new int[fvals.Length];
+		int[] ivals = new int[fvals.Length];
 		for (int i = 0; i < fvals.Length; i++)
 		{
-			array[i] = Mathf.RoundToInt(fvals[i]);
+			ivals[i] = Mathf.RoundToInt(fvals[i]);
 		}
-		return array;
+		return ivals;
 	}
 
 	/// <summary>
@@ -66,25 +65,25 @@ public class ServerParser : Parser
 	/// </summary>
 	public DateTime SecondToEnd()
 	{
-		int num = -1;
+		int finest_unit = -1;
 		for (int i = 0; i < this.time_ends.Length; i++)
 		{
 			if (this.time_ends[i])
 			{
-				num = i;
+				finest_unit = i;
 			}
 		}
-		if (num == -1)
+		if (finest_unit == -1)
 		{
 			return ServerParser.c_dt;
 		}
 		this.s2e_flag = true;
 		DateTime now = DateTime.Now;
 		// Starts on a whole minute.
-		now = now.AddSeconds((double)(-(double)now.Second));
+		now = now.AddSeconds(-now.Second);
 		for (int j = 0; j < 5; j++)
 		{
-			if (this.time_ends[j] || j >= num)
+			if (this.time_ends[j] || j >= finest_unit)
 			{
 				for (;;)
 				{
@@ -177,52 +176,52 @@ public class ServerParser : Parser
 
 	private float f_time(float[] ftimes)
 	{
-		int[] array = ServerParser.float2ints(ftimes);
-		DateTime c_dt = ServerParser.c_dt;
-		if (1 <= array.Length)
+		int[] itimes = ServerParser.float2ints(ftimes);
+		DateTime dt = ServerParser.c_dt;
+		if (1 <= itimes.Length)
 		{
 			this.time_ends[0] = true;
 			// Parts not given keep the epoch's values: time(2020,3) is 2020-03-01 00:00.
-			c_dt = c_dt.AddYears(array[0] - c_dt.Year);
+			dt = dt.AddYears(itimes[0] - dt.Year);
 		}
-		if (2 <= array.Length)
+		if (2 <= itimes.Length)
 		{
 			this.time_ends[1] = true;
-			c_dt = c_dt.AddMonths(array[1] - c_dt.Month);
+			dt = dt.AddMonths(itimes[1] - dt.Month);
 		}
-		if (3 <= array.Length)
+		if (3 <= itimes.Length)
 		{
 			this.time_ends[2] = true;
-			c_dt = c_dt.AddDays((double)(array[2] - c_dt.Day));
+			dt = dt.AddDays(itimes[2] - dt.Day);
 		}
-		if (4 <= array.Length)
+		if (4 <= itimes.Length)
 		{
 			this.time_ends[3] = true;
-			c_dt = c_dt.AddHours((double)(array[3] - c_dt.Hour));
+			dt = dt.AddHours(itimes[3] - dt.Hour);
 		}
-		if (5 <= array.Length)
+		if (5 <= itimes.Length)
 		{
 			this.time_ends[4] = true;
-			c_dt = c_dt.AddMinutes((double)(array[4] - c_dt.Minute));
+			dt = dt.AddMinutes(itimes[4] - dt.Minute);
 		}
-		return this.timespan_2010(c_dt);
+		return this.timespan_2010(dt);
 	}
 
 	/// <summary>
 	/// Returns 1 until the flag for that number is saved on today's local date, then 0. With no
 	/// argument it returns 0.
 	/// </summary>
-	private static float f_dairy(float[] fnos)
+	private static float f_daily(float[] fnos)
 	{
-		int[] array = ServerParser.float2ints(fnos);
-		if (array.Length == 0)
+		int[] nos = ServerParser.float2ints(fnos);
+		if (nos.Length == 0)
 		{
 			return 0f;
 		}
-		object obj = ServerData.LoadFlag("daily" + array[0]);
-		if (obj != null)
+		object saved = ServerData.LoadFlag("daily" + nos[0]);
+		if (saved != null)
 		{
-			DateTime t = (DateTime)obj;
+			DateTime t = (DateTime)saved;
 			DateTime now = DateTime.Now;
 			if (t.Year + "/" + t.Month + "/" + t.Day == now.Year + "/" + now.Month + "/" + now.Day)
 			{
@@ -241,8 +240,7 @@ public class ServerParser : Parser
 
 	private bool Check(Stack<Parser.StackVal> vals)
 	{
-		float num = base.Calc(vals);
-		return num != 0f;
+		return base.Calc(vals) != 0f;
 	}
 
 	public static bool SaveDailyFlag(int no)

@@ -106,7 +106,7 @@ public class ShuffleFinger : Selector
         this.next_visible_start = true;
     }
 
-    private Vector3 first_fingure_position = Vector3.zero;
+    private Vector3 prev_finger_position = Vector3.zero;
 
 	void Update () {
         if(Input.GetMouseButtonDown(0)){
@@ -117,7 +117,7 @@ public class ShuffleFinger : Selector
             if(Physics.Raycast(ray, out rhit, 100,
                     1 << LayerMask.NameToLayer("Floor")))
             {
-                first_fingure_position = rhit.point;
+                prev_finger_position = rhit.point;
 
                 // Runs once however often the finger goes down, because next_visible_started
                 // guards it.
@@ -151,8 +151,8 @@ public class ShuffleFinger : Selector
                 foreach(Collider hit in hits){
                     if(hit.gameObject.layer == LayerMask.NameToLayer("Card")){
                         // vp is the drag since the last frame. It is rebased on
-                        // first_fingure_position at the end of the loop.
-                        Vector3 vp = rhit.point - first_fingure_position;
+                        // prev_finger_position at the end of the loop.
+                        Vector3 vp = rhit.point - prev_finger_position;
                         Vector3 rp = new Vector3(UnityEngine.Random.Range(-1f,1f),
                             UnityEngine.Random.Range(-1,1f)*0.01f,
                             UnityEngine.Random.Range(-1,1f));
@@ -172,7 +172,7 @@ public class ShuffleFinger : Selector
                     }
                 }
 
-                first_fingure_position = rhit.point;
+                prev_finger_position = rhit.point;
             }
         }
 	}
@@ -197,8 +197,8 @@ public class ShuffleFinger : Selector
             gae.action = "next";
             string lab = string.Empty;
             if(StepDirector.Instance.category_selected){
-                var c = StepDirector.Instance.category;
-                if(c != null) lab = c.id + "-" + c.title + ":";
+                var cat = StepDirector.Instance.category;
+                if(cat != null) lab = cat.id + "-" + cat.title + ":";
             }
             // The label is "[id-title:]spread:kind". The category part appears only when a
             // category was selected.

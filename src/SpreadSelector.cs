@@ -9,7 +9,7 @@ using System;
 public class SpreadSelector : HorizontalMenus
 {
     public Transform vspread_place;
-    const float DIFF_X=1.5f;
+    const float END_WAIT=1.5f;
     List<SpreadData> _spread_datas;
     float light_y_deg;
     float camera_y_deg;
@@ -62,10 +62,10 @@ public class SpreadSelector : HorizontalMenus
         radius = 8.0f;
         StartCoroutine("create_anim");
 
-        var t = CameraFly.Instance.look_target;
-        if (!t) t = CameraFly.Instance.CreateLookTarget(radius);
-        iTween.Stop(t.gameObject);
-        iTween.MoveTo(t.gameObject, iTween.Hash(
+        var target = CameraFly.Instance.look_target;
+        if (!target) target = CameraFly.Instance.CreateLookTarget(radius);
+        iTween.Stop(target.gameObject);
+        iTween.MoveTo(target.gameObject, iTween.Hash(
             "position", Vector3.up * 6,
             "time", 0.5f,
             "easetype", iTween.EaseType.easeOutQuad
@@ -233,8 +233,8 @@ public class SpreadSelector : HorizontalMenus
             place.enabled = false;
         }
 
-        // DIFF_X (1.5 s) covers the longest tween (1.0 + 0.5 s) before the object is destroyed.
-        yield return new WaitForSeconds(DIFF_X);
+        // END_WAIT (1.5 s) covers the longest tween (1.0 + 0.5 s) before the object is destroyed.
+        yield return new WaitForSeconds(END_WAIT);
         Destroy(this.gameObject);
     }
 }

@@ -135,7 +135,7 @@ public class StepDirector : MonoBehaviour {
 	}
 	
 	public static StepDirector Instance {
-		get { return StepDirector.me; }
+		get { return me; }
 	}
 
 	void Awake() {
@@ -148,7 +148,6 @@ public class StepDirector : MonoBehaviour {
 	Selector last_selector {
 		get { return this._last_selector; }
 		set {
-			Selector last_selector = this._last_selector;
 			this._last_selector = value;
 			// Any change of selector resets the header's title wait flag.
 			Header.Instance.wait_title = false;
@@ -171,7 +170,7 @@ public class StepDirector : MonoBehaviour {
 			// Music restarts on every entry to Title, scaled by VOLUME_BIAS as in the soundVolume
 			// setter.
 			bg_source = Sounds.Play("Sounds/bg");
-			bg_source.volume = StepDirector.soundVolume * VOLUME_BIAS;
+			bg_source.volume = soundVolume * VOLUME_BIAS;
 			AddAnalytics("タイトル");
 			break;
 		}
@@ -471,8 +470,7 @@ public class StepDirector : MonoBehaviour {
 		trans.position = Vector3.forward;
 		trans.localEulerAngles = Vector3.zero;
 		trans.localScale = Vector3.one;
-		HSelector horizonSelector = trans.GetComponent<HSelector>();
-		return horizonSelector;
+		return trans.GetComponent<HSelector>();
 	}
 	
 	/// <summary>
@@ -580,7 +578,7 @@ public class StepDirector : MonoBehaviour {
 		
 		// A copy saved under "serverterms" wins. Otherwise the bundled strings of the same name
 		// are used.
-		string data_file = (string)SavePath.DeSerialize(file_name+".txt", "serverterms");
+		string data_file = (string)SavePath.DeSerialize(file_name+".txt", ServerData.SERVER_TERMS_PATH);
 		if(data_file != null) {
 			Strs = ResourceStrings.Parse(data_file);
 		} else {
